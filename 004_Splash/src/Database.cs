@@ -1,0 +1,28 @@
+using System.IO;
+
+namespace Splash
+{
+	public class Database : FENRATRA.Net.Download
+	{
+		private string formal;
+
+		/// <summary>
+		/// Fetches fileName from the Downloads folder and saves it under the same name in the data
+		/// folder.
+		/// </summary>
+		public Database( string formal, string fileName )
+			: base( "https://downloads.example/Downloads/" + fileName, Path.Combine( Program.DataPath, fileName ) )
+		{
+			this.formal = formal;
+		}
+
+		public string Formal
+		{
+			get
+			{
+				return this.formal;
+			}
+		}
+
+	}
+}
