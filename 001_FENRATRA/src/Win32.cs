@@ -114,6 +114,10 @@ namespace FENRATRA
         public const uint ECM_FIRST = 0x1500;
         public const uint EM_SETCUEBANNER = ECM_FIRST + 1;
         public const uint BCM_SETSHIELD = 0x160C;
+        /// <summary>
+        /// PBM_SETSTATE is WM_USER + 16; wParam is an ExProgressBarState value.
+        /// </summary>
+        public const uint PBM_SETSTATE = WM_USER + 16;
 
         public const int HDF_SORTUP = 0x0400;
         public const int HDF_SORTDOWN = 0x0200;

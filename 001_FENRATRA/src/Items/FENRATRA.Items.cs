@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.Common;
 using FENRATRA.Data;
-using FENRATRA.Events;
 
 namespace FENRATRA.Items
 {

@@ -27,6 +27,18 @@ namespace FENRATRA.Items
             this.method = method;
         }
 
+        public ItemCriterion(string key, object value, bool field)
+            : this(key, value)
+        {
+            this.field = field;
+        }
+
+        public ItemCriterion(string key, object value, ItemCriterionMethod method, bool field)
+            : this(key, value, method)
+        {
+            this.field = field;
+        }
+
         public string Key
         {
             get { return key; }
@@ -158,6 +170,136 @@ namespace FENRATRA.Items
                     else
                         return prefix + key + "=" + value + postfix;
             }
+        }
+    }
+
+    /// <summary>
+    /// One row of a table, named by its ItemType: the primary key is ID, the columns are reached
+    /// through the indexer. Commit inserts a new row or updates the columns changed since loading.
+    /// </summary>
+    public class Item
+    {
+        protected IDBAdapter db;
+        protected ItemType type;
+        private uint id;
+        private ItemInfo info;
+        private List<string> changed = new List<string>();
+
+        public Item(IDBAdapter db, string table)
+            : this(db, ItemType.GetIType(table), 0, new ItemInfo())
+        {
+        }
+
+        public Item(IDBAdapter db, string table, uint id)
+            : this(db, ItemType.GetIType(table), id, new ItemInfo())
+        {
+            if ((db.State & DbState.Open) != DbState.Open)
+                db.Open();
+
+            System.Data.Common.DbCommand cmd = db.GetCommand("SELECT * FROM " + type.Table + " WHERE " + type.PrimaryKey + " = ?");
+            AddParameter(cmd, id);
+            System.Data.Common.DbDataReader reader = cmd.ExecuteReader();
+            if (reader.Read())
+                info.FromDataReader(reader, type);
+            db.Free(reader);
+        }
+
+        public Item(IDBAdapter db, string table, uint id, ItemInfo info)
+            : this(db, ItemType.GetIType(table), id, info)
+        {
+        }
+
+        public Item(IDBAdapter db, ItemType type, uint id, ItemInfo info)
+        {
+            this.db = db;
+            this.type = type;
+            this.id = id;
+            this.info = info;
+        }
+
+        /// <summary>
+        /// Builds the typed item (the class found for the type) through its 'loaded' constructor.
+        /// </summary>
+        public static Item GetItem(IDBAdapter db, ItemType type, uint id, ItemInfo info)
+        {
+            return (Item)type.LoadedConstructor.Invoke(new object[] { db, id, info });
+        }
+
+        public uint ID
+        {
+            get { return id; }
+        }
+
+        public ItemType Type
+        {
+            get { return type; }
+        }
+
+        [System.Runtime.CompilerServices.IndexerName("Field")]
+        public object this[string column]
+        {
+            get { return info[column]; }
+            set
+            {
+                info[column] = value;
+                if (!changed.Contains(column))
+                    changed.Add(column);
+            }
+        }
+
+        public virtual string Name
+        {
+            get { return this[type.SName + "Name"] as string; }
+            set { this[type.SName + "Name"] = value; }
+        }
+
+        public void Commit()
+        {
+            if ((db.State & DbState.Open) != DbState.Open)
+                db.Open();
+
+            StringBuilder sql = new StringBuilder();
+            if (id == 0)
+            {
+                sql.Append("INSERT INTO " + type.Table + " (" + string.Join(",", changed.ToArray()) + ") VALUES (");
+                for (int i = 0; i < changed.Count; i++)
+                    sql.Append(i > 0 ? ",?" : "?");
+                sql.Append(")");
+            }
+            else if (changed.Count > 0)
+            {
+                sql.Append("UPDATE " + type.Table + " SET ");
+                for (int i = 0; i < changed.Count; i++)
+                    sql.Append((i > 0 ? "," : "") + changed[i] + " = ?");
+                sql.Append(" WHERE " + type.PrimaryKey + " = ?");
+            }
+
+            if (sql.Length > 0)
+            {
+                System.Data.Common.DbCommand cmd = db.GetCommand(sql.ToString());
+                foreach (string column in changed)
+                    AddParameter(cmd, info[column]);
+                if (id != 0)
+                    AddParameter(cmd, id);
+                DBResult result = new DBResult(cmd.ExecuteNonQuery());
+                cmd.Dispose();
+
+                if (id == 0)
+                {
+                    result.LastInsertedID = Convert.ToUInt32(db.ExecuteScalar("SELECT @@IDENTITY"));
+                    id = result.LastInsertedID;
+                    info[type.PrimaryKey, true] = id;
+                }
+            }
+            changed.Clear();
+            info.Commit();
+        }
+
+        private static void AddParameter(System.Data.Common.DbCommand cmd, object value)
+        {
+            System.Data.Common.DbParameter p = cmd.CreateParameter();
+            p.Value = value ?? DBNull.Value;
+            cmd.Parameters.Add(p);
         }
     }
 

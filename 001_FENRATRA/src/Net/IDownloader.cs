@@ -31,4 +31,15 @@ namespace FENRATRA.Net
 
         Boolean Download();
     }
+
+    /// <summary>
+    /// The events that COM clients of the Downloader receive.
+    /// </summary>
+    [ComVisible(true)]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [Guid("5E1B8C77-2A4F-4D0E-B6F1-93C2A7D4E815")]
+    public interface IDownloaderEvents
+    {
+        void FilesDownloaded(DownloadCollection downloads);
+    }
 }

@@ -244,7 +244,12 @@ namespace FENRATRA.UX
         /// Specifies the point at which the footer is shown
         /// whenever the dialog uses this value.
         /// </summary>
-        ExpandFooter
+        ExpandFooter,
+
+        /// <summary>
+        /// The expander is clicked to show the content.
+        /// </summary>
+        Clickable = ExpandContent
     }
 
     /// <summary>
@@ -257,6 +262,9 @@ namespace FENRATRA.UX
     {
         Button1 = 0,
         Button2 = 1 << 8,
-        Button3 = 1 << 9
+        Button3 = 1 << 9,
+        Default = Button1,
+        First = Button1,
+        None = Button1
     }
 }

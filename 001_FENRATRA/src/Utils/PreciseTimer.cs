@@ -2,6 +2,15 @@ using System;
 using System.Runtime.InteropServices;
 
 namespace FENRATRA.Utils {
+	public enum TimerFormat {
+		Hours,
+		Minutes,
+		Seconds,
+		Milliseconds,
+		Microseconds,
+		Nanoseconds
+	}
+
 	/// <summary>
 	/// Measures elapsed time with the Windows performance counter.
 	/// </summary>

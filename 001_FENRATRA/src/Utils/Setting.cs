@@ -4,6 +4,11 @@ using FENRATRA.Items;
 using System.Runtime.InteropServices;
 
 namespace FENRATRA.Utils {
+    [Guid("5B0F3A3E-7C1E-4B8B-9A55-0E2B7C9D6A11"), ComVisible(true)]
+    public interface ISetting {
+        void SetValue(string value);
+    }
+
     [Guid("6C009088-C208-4107-8309-680B7CA67464"), ComVisible(true), ComDefaultInterface(typeof(ISetting))]
     public class Setting : Item, ISetting {
         public Setting(IDBAdapter db) : base(db, "settings") { }

@@ -7,6 +7,10 @@ using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace FENRATRA.Utils {
+    [Guid("0D6C2E59-2B7A-4F5E-8C43-6A1E9F3B2D47"), ComVisible(true)]
+    public interface ISettings {
+    }
+
     [Guid("3246DB2E-64DC-4e37-BB11-10B749EA7CCE"), ComVisible(true), ComDefaultInterface(typeof(ISettings)), ClassInterface(ClassInterfaceType.None)]
     public class Settings : ItemSet<Setting>, ISettings {
         public Settings(IDBAdapter adapter)

@@ -208,7 +208,7 @@ namespace FENRATRA.Data.Adapters
         /// </summary>
         public void Reconnect()
         {
-            if (State != DbState.CLOSED)
+            if (State != DbState.Closed)
             {
                 connection.Close();
             }
@@ -217,7 +217,7 @@ namespace FENRATRA.Data.Adapters
 
         public void Close()
         {
-            if (State != DbState.CLOSED)
+            if (State != DbState.Closed)
             {
                 connection.Close();
             }
@@ -228,13 +228,13 @@ namespace FENRATRA.Data.Adapters
             DbCommand cmd = GetCommand(sql);
             int affected = cmd.ExecuteNonQuery();
             cmd.Dispose();
-            return new DBResult(affected);
+            return new DBResult(affected, sql.TrimStart().StartsWith("INSERT", StringComparison.OrdinalIgnoreCase) ? Convert.ToUInt32(ExecuteScalar("SELECT @@IDENTITY")) : 0);
         }
 
         public DBResult Execute(string sql, System.Data.Common.DbTransaction trans)
         {
             DbCommand cmd = GetCommand(sql);
-            cmd.Transaction = trans;
+            cmd.Transaction = trans is TaggedTransaction ? ((TaggedTransaction)trans).Base : trans;
             int affected = cmd.ExecuteNonQuery();
             cmd.Dispose();
             return new DBResult(affected);
@@ -252,7 +252,7 @@ namespace FENRATRA.Data.Adapters
         public DbDataReader Query(string sql, System.Data.Common.DbTransaction trans)
         {
             DbCommand cmd = GetCommand(sql);
-            cmd.Transaction = trans;
+            cmd.Transaction = trans is TaggedTransaction ? ((TaggedTransaction)trans).Base : trans;
             return cmd.ExecuteReader();
         }
 
@@ -306,7 +306,7 @@ namespace FENRATRA.Data.Adapters
         }
 
         /// <summary>
-        /// A TaggedTransaction that reports CLOSED is committed before disposal; any other
+        /// A TaggedTransaction that is still pending is committed before disposal; any other
         /// transaction is only disposed.
         /// </summary>
         public void Free(System.Data.Common.DbTransaction trans)
@@ -314,7 +314,7 @@ namespace FENRATRA.Data.Adapters
             if (trans is TaggedTransaction)
             {
                 TaggedTransaction ttrans = (TaggedTransaction)trans;
-                if (ttrans.State == DbState.CLOSED)
+                if (ttrans.State == TransactionState.Pending)
                     ttrans.Commit();
             }
             trans.Dispose();

@@ -189,7 +189,7 @@ namespace FENRATRA.UX.Controls {
 
 			if (Environment.OSVersion.Version.Major > 5) {
 				Win32.SetWindowTheme(this.Handle, "explorer", null);
-				Win32.SendMessage(this.Handle, Win32.MSGId.LVM_SETEXTENDEDLISTVIEWSTYLE, 0x100000, 0x100000);
+				Win32.SendMessage(this.Handle, Win32.LVM_SETEXTENDEDLISTVIEWSTYLE, 0x100000, 0x100000);
 			}
 		}
 		#endregion

@@ -4,6 +4,16 @@ using System.ComponentModel;
 using System.Drawing;
 
 namespace FENRATRA.UX.Controls {
+	/// <summary>
+	/// The progress bar states of PBM_SETSTATE: green, red and yellow.
+	/// </summary>
+	public enum ExProgressBarState
+	{
+		Normal = 1,
+		Error = 2,
+		Paused = 3
+	}
+
 	[ToolboxBitmap(typeof(ProgressBar))]
 	public class ExProgressBar : ProgressBar
 	{
@@ -22,7 +32,7 @@ namespace FENRATRA.UX.Controls {
 			set
 			{
 				if (UX.Enabled && value != this.state) {
-					Win32.SendMessage(this.Handle, Win32.MSGId.PBM_SETSTATE, (uint)value, 0);
+					Win32.SendMessage(this.Handle, Win32.PBM_SETSTATE, (uint)value, 0);
 				}
 
 				this.state = value;

@@ -27,7 +27,7 @@ namespace FENRATRA.UX.Controls {
 		#region Private Methods
 		private void UpdateCue()
 		{
-			Win32.SendMessage(this.Handle, Win32.EditBoxMessages.EM_SETCUEBANNER, 0, this.cuebanner);
+			Win32.SendMessage(this.Handle, Win32.EM_SETCUEBANNER, 0, this.cuebanner);
 		}
 		#endregion
 	}

@@ -1,0 +1,1 @@
+CREATE TABLE settings (settingID COUNTER PRIMARY KEY, settingName TEXT(255), settingValue MEMO)

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Stubs.Data;
+
+// The dialogs are found through Application.OpenForms, so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FENRATRA.Tests
+{
+    /// <summary>Scratch folders, a stand-in database with a schema, and a hand on the open dialog.</summary>
+    static class Helpers
+    {
+        public static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fenratra-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static SqliteAdapter Database(params string[] schemas)
+        {
+            SqliteAdapter db = new SqliteAdapter(Path.Combine(TempDir(), "host.db"));
+            db.Open();
+            foreach (string schema in schemas)
+                db.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema", schema)));
+            return db;
+        }
+
+        /// <summary>
+        /// Runs act on the first dialog that opens on this thread (a modal loop pumps the timer),
+        /// then stops.
+        /// </summary>
+        public static void OnDialog(Action<Form> act)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null) return;
+                timer.Stop();
+                timer.Dispose();
+                act(form);
+            };
+            timer.Start();
+        }
+
+        public static T Find<T>(Control parent, Func<T, bool> match) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                T t = c as T;
+                if (t != null && match(t)) return t;
+                T inner = Find(c, match);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
+        public static void Click(Form form, string text)
+        {
+            Find<Button>(form, b => b.Text.StartsWith(text)).PerformClick();
+        }
+    }
+}
