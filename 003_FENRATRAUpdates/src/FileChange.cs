@@ -51,7 +51,7 @@ namespace FENRATRA.Updates
             if (!string.IsNullOrEmpty(b))
             {
                 sourceBase = (FileSourceBase)Enum.Parse(typeof(FileSourceBase), b);
-                if (sourceBase != FileSourceBase.InstallDir)
+                if (sourceBase != FileSourceBase.Current)
                     source = nav.GetAttribute("source", string.Empty);
             }
         }
@@ -84,7 +84,7 @@ namespace FENRATRA.Updates
             {
                 switch (sourceBase)
                 {
-                    case FileSourceBase.InstallDir:
+                    case FileSourceBase.Current:
                         backup = new FileBackup(Content);
                         break;
                     default:

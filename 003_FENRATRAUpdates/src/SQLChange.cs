@@ -62,7 +62,7 @@ namespace FENRATRA.Updates
             }
             try
             {
-                if ((ada.State & System.Data.ConnectionState.Open) != System.Data.ConnectionState.Open)
+                if ((ada.State & DbState.Open) != DbState.Open)
                 {
                     ada.Open();
                 }

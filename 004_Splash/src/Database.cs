@@ -11,7 +11,7 @@ namespace Splash
 		/// folder.
 		/// </summary>
 		public Database( string formal, string fileName )
-			: base( "https://downloads.example/Downloads/" + fileName, Path.Combine( Program.DataPath, fileName ) )
+			: base( Program.DownloadDir + fileName, Path.Combine( Program.DataPath, fileName ) )
 		{
 			this.formal = formal;
 		}

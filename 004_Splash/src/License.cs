@@ -231,3 +231,47 @@ namespace Splash {
 	}
 
 }
+
+namespace Splash {
+	/// <summary>
+	/// The modules a licence turns on (License.CheckModules).
+	/// </summary>
+	[Flags]
+	public enum LicenseFeature {
+		None = 0,
+		Accounting = 1 << 0,
+		Canadians = 1 << 1,
+		Futures = 1 << 2,
+		Mutuals = 1 << 3,
+		Options = 1 << 4,
+		Londons = 1 << 5,
+		Beta = 1 << 6,
+		Developer = 1 << 7
+	}
+
+	/// <summary>
+	/// Flags of pp_lfopen, as in the key library's header.
+	/// </summary>
+	[Flags]
+	public enum LicenseFileFlags {
+		CreateMissing = 8
+	}
+
+	/// <summary>
+	/// Where pp_lfopen keeps the licence store, as in the key library's header.
+	/// </summary>
+	public enum LicenseFileType {
+		Registry = 2
+	}
+
+	/// <summary>
+	/// What pp_compno builds the computer number from, as in the key library's header.
+	/// </summary>
+	[Flags]
+	public enum LicenseAlgorithm {
+		None = 0,
+		BIOS = 0x1,
+		HDSERIAL = 0x2,
+		WINPRODID = 0x80
+	}
+}

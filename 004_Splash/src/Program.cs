@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using FENRATRA.Collections;
 using FENRATRA.Utils;
 using FENRATRA.Net;
-using FENRATRA.Core.Security.Licensing;
 using FENRATRA.UX;
 using FENRATRA.Updates;
 
@@ -28,7 +27,7 @@ namespace Splash
 		public const string PhoneSupport = "(555) 010-0100";
 		public const string PhoneOffice = "(555) 010-0199";
 
-		public const string DownloadDir = "http://www.downloads.example/Downloads/";
+		public static readonly string DownloadDir = (string) (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\QualaLin 4", "DownloadDir", null) ?? "https://downloads.example/Downloads/");
 		public const int DownloadTries = 4;
 
 		#endregion
@@ -317,6 +316,37 @@ namespace Splash
 
 							ReturnCode ret = LaunchElevated(Path.Combine(ProgramPath, "dalrario.exe"), "-il", false);
 							if (ret == ReturnCode.RestartRequired)
+							{
+								Prompt.Show("Libraries installed", "Libraries installed", PromptStandardButtons.OK, PromptStandardIcon.BlueShield, IntPtr.Zero, 0,
+									"Some libraries were installed which require QualaLin to be restarted. Please re-open QualaLin.");
+								Close(0);
+							}
+						}
+						break;
+					case InstallLocation.CDRom:
+						{
+							string cdPath;
+							while (string.IsNullOrEmpty(cdPath = FindCDRom()))
+								if (Prompt.Show("CD not found", "QualaLin", PromptStandardButtons.Retry | PromptStandardButtons.Cancel, PromptStandardIcon.Blue, IntPtr.Zero, 0, "The QualaLin installation CD could not be located. Please insert the disc and try again.").StandardButton == PromptStandardButton.Cancel)
+									Close(0);
+
+							var progressDialog = new ProgressDialog("QualaLin", "Please wait while required files are copied");
+							progressDialog.Tick += (sender, e) =>
+							{
+								lock (copyStatusLock)
+								{
+									e.Total = (uint) copyTotal;
+									e.Done = (uint) copyDone;
+									if (e.Marquee && e.Done > 0)
+										e.Marquee = false;
+								}
+							};
+
+							Thread copier = new Thread(CopyRequirements);
+							copier.Start(new CopierInfo<Requirement>(reqs, cdPath));
+							progressDialog.Show();
+
+							if (LaunchElevated(Path.Combine(ProgramPath, "dalrario.exe"), "-il", false) == ReturnCode.RestartRequired)
 							{
 								Prompt.Show("Libraries installed", "Libraries installed", PromptStandardButtons.OK, PromptStandardIcon.BlueShield, IntPtr.Zero, 0,
 									"Some libraries were installed which require QualaLin to be restarted. Please re-open QualaLin.");
@@ -841,7 +871,7 @@ namespace Splash
 								e.Canceled = canceled || extractFailed;
 				           	};
 
-				PromptStandardButton result = pd.Show().StandardButton;
+				PromptStandardButton shown = pd.Show().StandardButton;
 				if (extractFailed)
 				{
 					Prompt.Show("Corrupt database", "QualaLin", PromptStandardButtons.OK, PromptStandardIcon.Blue, IntPtr.Zero, 0,
@@ -851,11 +881,12 @@ namespace Splash
 					Close(1);
 				}
 				// Only cancel if the user clicked cancel
-				else if (result == PromptStandardButton.Cancel && !pd.AutoClosed)
+				else if (shown == PromptStandardButton.Cancel && !pd.AutoClosed)
 				{
+					canceled = true;
+					extractionTask.Join();
 					ManagedZLib.ManagedZLib.Terminate();
 
-					canceled = true;
 					Close(0);
 				}
 			}

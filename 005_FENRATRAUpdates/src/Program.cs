@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FENRATRA.Core;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.XPath;
@@ -111,10 +110,10 @@ namespace FENRATRA.Updates
 
                     if (fc == null) continue;
 
-                    if (fc.Base == FileSourceBase.Root)
+                    if (fc.Base == FileSourceBase.Current)
                         source = Path.Combine(FileBackup.SourceDirectory.FullName, fc.Content);
                     else
-                        source = Path.Combine(Path.Combine(Environment.GetFolderPath(fc.Base), fc.Source), fc.Content);
+                        source = Path.Combine(Path.Combine(Environment.GetFolderPath((Environment.SpecialFolder)fc.Base), fc.Source), fc.Content);
 
                     Exception exc = null;
 

@@ -4,10 +4,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using FENRATRA.UX.Controls;
-using FENRATRA.Core.Testing;
 using FENRATRA.Utils;
 using FENRATRA.Options.ThinkOrSwim;
-using FENRATRA.Core.Security;
 
 namespace FENRATRA.Options
 {
@@ -389,7 +387,7 @@ namespace FENRATRA.Options
 					_strikeIncrement = inc;
 				}
 			}
-			catch (Core.Testing.CommunicationException)
+			catch (CommunicationException)
 			{
 			}
 			// The graph is repainted even after a communication failure, using whatever fields

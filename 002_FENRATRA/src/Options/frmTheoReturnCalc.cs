@@ -2,9 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using FENRATRA.Core.Static;
 using FENRATRA.UX.Controls;
-using FENRATRA.Core;
 
 namespace FENRATRA.Options
 {

@@ -47,7 +47,7 @@ namespace FENRATRA.QualaLin {
         private void EnsureActive() {
             if(userAdapter == null) throw new InvalidOperationException("User Adapter not set");
             // The adapter is opened lazily on first use in any state other than Opened.
-            if(userAdapter.State != FENRATRA.Data.DbState.Opened) userAdapter.Open();
+            if(userAdapter.State != FENRATRA.Data.DbState.Open) userAdapter.Open();
         }
     }
 }
