@@ -71,3 +71,264 @@ namespace FENRATRA.Tests
         }
     }
 }
+
+namespace FENRATRA.Tests
+{
+    using System.Collections.Generic;
+    using System.Drawing;
+    using System.IO;
+    using System.Linq;
+    using System.Text;
+    using FENRATRA.Collections;
+    using FENRATRA.Items;
+    using FENRATRA.Net;
+    using FENRATRA.UX.Controls;
+
+    public class ItemSetTests
+    {
+        static Stubs.Data.SqliteAdapter Filled()
+        {
+            var db = Helpers.Database("settings.sql");
+            db.Execute("INSERT INTO settings (settingName, settingValue) VALUES ('b', '2')");
+            db.Execute("INSERT INTO settings (settingName, settingValue) VALUES ('a', '1')");
+            db.Execute("INSERT INTO settings (settingName, settingValue) VALUES ('c', '3')");
+            return db;
+        }
+
+        [Fact]
+        public void LoadsTypedItemsMatchingTheCriteria()
+        {
+            using (var db = Filled())
+            {
+                var set = new ItemSet(db, "settings");
+                set.Criteria.Add("settingName", "c", ItemCriterionMethod.NotEqual);
+                set.Load();
+                Assert.Equal(2, set.Values.Count);
+                Assert.All(set.Values, i => Assert.IsType<Setting>(i));
+                Assert.Equal(new[] { "b", "a" }, set.Values.Select(i => i.Name));
+            }
+        }
+
+        [Fact]
+        public void CriterionKeysEndingInSeparatorsJoinWithThePreviousTerm()
+        {
+            using (var db = Helpers.Database())
+            {
+                var crit = new ItemCriteria(db);
+                crit.Add("a", "x");
+                crit.Add("b|", "y");
+                crit.Add("c&", "z");
+                Assert.Equal("(a='x' OR b='y' AND c='z')", crit.Where);
+            }
+        }
+
+        [Fact]
+        public void SortingAddedAfterTheFirstBuildChangesTheQuery()
+        {
+            using (var db = Filled())
+            {
+                var set = new ItemSet(db, "settings");
+                set.Load();
+                set.Sorting.Add("settingName", ItemSortDirection.ASC);
+                set.Load();
+                Assert.Equal(new[] { "a", "b", "c" }, set.Values.Select(i => i.Name));
+            }
+        }
+
+        [Fact]
+        public void AutoReloadReloadsWhenSwitchedOn()
+        {
+            using (var db = Filled())
+            {
+                var set = new ItemSet(db, "settings");
+                set.Criteria.Add("settingName", "a");
+                set.AutoReload = ItemSetReloadMethod.SyncReload;
+                Assert.True(set.Loaded);
+                Assert.Single(set.Values);
+            }
+        }
+
+        [Fact]
+        public void LoadsAgainAfterACancel()
+        {
+            using (var db = Filled())
+            {
+                var set = new ItemSet(db, "settings");
+                set.BeginLoad();
+                Assert.True(set.Loading);
+                set.Cancel();
+                System.Threading.Thread.Sleep(300);
+                var load = new System.Threading.Thread(set.Load);
+                load.Start();
+                Assert.True(load.Join(5000));
+                Assert.Equal(3, set.Values.Count);
+            }
+        }
+    }
+
+    public class DownloaderTests
+    {
+        static readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>
+        {
+            { "a.bin", Encoding.ASCII.GetBytes("first file") },
+            { "b.bin", Encoding.ASCII.GetBytes("second file, a little longer") },
+            { "c.bin", Encoding.ASCII.GetBytes("third") },
+        };
+
+        [Fact]
+        public void DownloadsEveryFileAndRaisesFilesDownloadedWithTheTag()
+        {
+            string root, dir = Helpers.TempDir();
+            using (var server = Helpers.Serve(files, out root))
+            {
+                var dl = new Downloader { ShowProgress = false };
+                dl.Downloads.Add(root + "a.bin", Path.Combine(dir, "a.bin"));
+                dl.Downloads.Add(root + "b.bin", Path.Combine(dir, "b.bin"));
+                object tag = null;
+                dl.FilesDownloaded += d => tag = d.Tag;
+                Assert.True(dl.Download("the tag"));
+                Assert.Equal("the tag", tag);
+                Assert.Equal(files["a.bin"], File.ReadAllBytes(Path.Combine(dir, "a.bin")));
+                Assert.Equal(files["b.bin"], File.ReadAllBytes(Path.Combine(dir, "b.bin")));
+            }
+        }
+
+        [Fact]
+        public void NoToAllKeepsExistingFilesAndStillDownloadsNewOnes()
+        {
+            string root, dir = Helpers.TempDir();
+            File.WriteAllText(Path.Combine(dir, "a.bin"), "old a");
+            File.WriteAllText(Path.Combine(dir, "c.bin"), "old c");
+            using (var server = Helpers.Serve(files, out root))
+            {
+                var dl = new Downloader { ShowProgress = false };
+                foreach (string name in new[] { "a.bin", "b.bin", "c.bin" })
+                    dl.Downloads.Add(root + name, Path.Combine(dir, name));
+                Helpers.OnDialog(f =>
+                {
+                    Helpers.Find<CheckBox>(f, c => true).Checked = true;
+                    Helpers.Click(f, "No");
+                });
+                Assert.True(dl.Download());
+                Assert.Equal("old a", File.ReadAllText(Path.Combine(dir, "a.bin")));
+                Assert.Equal("old c", File.ReadAllText(Path.Combine(dir, "c.bin")));
+                Assert.Equal(files["b.bin"], File.ReadAllBytes(Path.Combine(dir, "b.bin")));
+            }
+        }
+    }
+
+    public class UtilsTests
+    {
+        [Fact]
+        public void FileBackupCopiesAndRestores()
+        {
+            string src = Helpers.TempDir(), bak = Helpers.TempDir();
+            FileBackup.SourceDirectory = new DirectoryInfo(src);
+            FileBackup.BackupDirectory = new DirectoryInfo(bak);
+            File.WriteAllText(Path.Combine(src, "data.mdb"), "original");
+            var backup = new FileBackup("data.mdb");
+            Assert.True(backup.Backup(false, true));
+            File.WriteAllText(Path.Combine(src, "data.mdb"), "changed");
+            backup.Restore(true, true);
+            Assert.Equal("original", File.ReadAllText(Path.Combine(src, "data.mdb")));
+            Assert.False(File.Exists(Path.Combine(bak, "data.mdb.bak")));
+        }
+
+        [Fact]
+        public void ArgumentsTakeValuesDefaultsAndShortClusters()
+        {
+            var args = new Arguments();
+            args.Args.Add(new ArgumentOption("v", "verbose", "talk", "yes"));
+            args.Args.Add(new ArgumentOption("o", "output"));
+            args.Args.Add(new ArgumentOption("q", "quiet", "hush", "1"));
+            args.Load(new[] { "--verbose", "--output", "a.txt", "b.txt", "-qo", "c.txt" });
+            Assert.Equal(new[] { "yes" }, args["verbose"]);
+            Assert.Equal(new[] { "a.txt", "b.txt" }, args["output"]);
+            Assert.Equal(new[] { "1" }, args["q"]);
+            Assert.Equal(new[] { "c.txt" }, args["o"]);
+        }
+
+        [Fact]
+        public void StatisticsFindAStartIndexWithinTheRange()
+        {
+            var prices = new Statistics.StockPrice[120];
+            for (int i = 0; i < prices.Length; i++)
+                prices[i].Close = (float)(50 + 10 * Math.Sin(i / 7.0) + i * 0.1);
+            int best = Statistics.GetBestStartIndex(44, 90, prices);
+            Assert.InRange(best, prices.Length - 90, prices.Length - 44);
+            double mean, deviation, correlation;
+            Statistics.CalculateDeviationAndCorrelation(out mean, out deviation, out correlation, new List<double> { 1, 2, 3, 4 });
+            Assert.Equal(2.5, mean, 6);
+        }
+
+        [Fact]
+        public void MD5GivesTheLowerCaseHexDigest()
+        {
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", FENRATRA.Utils.MD5.Encrypt("abc"));
+        }
+
+        [Fact]
+        public void LanguageFormatsWordsSizesAndTimes()
+        {
+            Assert.Equal("cities", Language.Plural("city"));
+            Assert.Equal("keys", Language.Plural("key"));
+            Assert.Equal("setting", Language.Singular("settings"));
+            Assert.Equal("Hello Big World", Language.ProperCasing("hello big world"));
+            Assert.Equal("1.50KB", Language.GetFilesize(1536));
+            Assert.Equal("one two" + Environment.NewLine + "three", Language.WordWrap("one two three", 5));
+            Assert.NotEqual(Language.GetTime(90, Language.TimeFormat.ShortTime), Language.GetTime(3600, Language.TimeFormat.ShortTime));
+        }
+
+        [Fact]
+        public void InvertKeepsColoursVisible()
+        {
+            foreach (Color c in new[] { Color.Red, Color.Blue, Color.FromArgb(40, 80, 120) })
+            {
+                Color inv = c.Invert();
+                Assert.NotEqual(Color.Black.ToArgb(), inv.ToArgb());
+                Assert.NotEqual(c.ToArgb(), inv.ToArgb());
+            }
+        }
+
+        [Fact]
+        public void CollectionsAndConversions()
+        {
+            var od = new OrderedDictionary<string, int>();
+            od.Add("b", 1);
+            od["a"] = 2;
+            Assert.Equal("a", od.GetKey(1));
+            Assert.Equal(2, od[1]);
+            Assert.Equal("x, y", new List<string> { "x", "y" }.Implode(", "));
+            var when = new DateTime(2020, 5, 17, 10, 0, 0);
+            Assert.Equal(when, when.GetTimeT().GetDateTime());
+            Assert.True(Information.IsNumeric(12));
+            Assert.False(Information.IsNumeric("twelve"));
+        }
+    }
+
+    public class ControlTests
+    {
+        [Fact]
+        public void ExListViewSortsByAColumnBothWays()
+        {
+            using (var form = new Form())
+            {
+                var list = new ExListView { View = View.Details };
+                form.Controls.Add(list);
+                list.Columns.Add("name", "Name");
+                foreach (string s in new[] { "pear", "apple", "fig" })
+                    list.Items.Add(new ListViewItem(s));
+                form.Show();
+                list.SortBy("name");
+                Assert.Equal(new[] { "apple", "fig", "pear" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                list.SortBy("name");
+                Assert.Equal(new[] { "pear", "fig", "apple" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                var bar = new ExProgressBar();
+                form.Controls.Add(bar);
+                bar.State = ExProgressBarState.Error;
+                bar.Value = 40;
+                Assert.Equal(40d, bar.Value);
+            }
+        }
+    }
+}

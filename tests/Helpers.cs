@@ -58,6 +58,37 @@ namespace FENRATRA.Tests
             return null;
         }
 
+        /// <summary>
+        /// A web server on 127.0.0.1 that serves the given files (GET and HEAD) from root; a
+        /// missing name answers 404.
+        /// </summary>
+        public static System.Net.HttpListener Serve(System.Collections.Generic.IDictionary<string, byte[]> files, out string root)
+        {
+            int port = new Random().Next(20000, 40000);
+            System.Net.HttpListener listener = new System.Net.HttpListener();
+            root = "http://127.0.0.1:" + port + "/";
+            listener.Prefixes.Add(root);
+            listener.Start();
+            new System.Threading.Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    System.Net.HttpListenerContext c;
+                    try { c = listener.GetContext(); } catch { return; }
+                    byte[] body;
+                    if (files.TryGetValue(c.Request.Url.AbsolutePath.TrimStart('/'), out body))
+                    {
+                        c.Response.ContentLength64 = body.Length;
+                        if (c.Request.HttpMethod != "HEAD") c.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    else
+                        c.Response.StatusCode = 404;
+                    c.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
         public static void Click(Form form, string text)
         {
             Find<Button>(form, b => b.Text.StartsWith(text)).PerformClick();

@@ -19,7 +19,7 @@ namespace FENRATRA.Updates
         internal ExecChange(XPathNavigator nav)
             : base(nav)
         {
-            arguments = nav.GetAttribute("attributes", string.Empty);
+            arguments = nav.GetAttribute("arguments", string.Empty);
         }
 
         public string Arguments { get { return arguments; } }

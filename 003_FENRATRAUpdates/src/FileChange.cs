@@ -46,7 +46,9 @@ namespace FENRATRA.Updates
             regasm = Convert.ToBoolean(nav.GetAttribute("regasm", string.Empty));
             regsvr = Convert.ToBoolean(nav.GetAttribute("regsvr", string.Empty));
             this.gac = Convert.ToBoolean(nav.GetAttribute("gac", string.Empty));
-            this.minos = new Version(nav.GetAttribute("minos", string.Empty));
+            string os = nav.GetAttribute("minos", string.Empty);
+            if (os.Length > 0)
+                this.minos = new Version(os);
             string b = nav.GetAttribute("base", string.Empty);
             if (!string.IsNullOrEmpty(b))
             {
@@ -140,6 +142,10 @@ namespace FENRATRA.Updates
                         moved = false;
                     }
                     break;
+                case FileChangeAction.Delete:
+                    // The file was moved into the backup above; rolling back restores it.
+                    moved = backup.BackedUp;
+                    return true;
             }
             return moved;
         }

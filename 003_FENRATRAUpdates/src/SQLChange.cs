@@ -58,7 +58,7 @@ namespace FENRATRA.Updates
                 }
                 fbackup.Delete();
                 if (fbackup.SourceFile.Length * 2.1 < size)
-                    fbackup.Backup(true, true);
+                    fbackup.Backup(false, true);
             }
             try
             {

@@ -269,7 +269,7 @@ namespace FENRATRA.Updates {
 					while (iterator.MoveNext()) {
 						String name = iterator.Current.GetAttribute("name", String.Empty);
 						Type builderType = Type.GetType(iterator.Current.GetAttribute("btype", String.Empty));
-						DbConnectionStringBuilder builder = (DbConnectionStringBuilder)Activator.CreateInstance(builderType, iterator.Current.InnerXml);
+						DbConnectionStringBuilder builder = (DbConnectionStringBuilder)Activator.CreateInstance(builderType, iterator.Current.Value);
 						Type adapterType = Type.GetType(iterator.Current.GetAttribute("type", String.Empty));
 						IDBAdapter adapter = (IDBAdapter)Activator.CreateInstance(adapterType, builder);
 						adapters.Add(name, adapter);

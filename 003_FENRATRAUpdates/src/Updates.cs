@@ -54,10 +54,10 @@ namespace FENRATRA.Updates
             {
                 description = t.Current.Value;
             }
+            changes = new ChangeCollection();
             t = nav.Select("changes/*");
             while (t.MoveNext())
             {
-                if (changes == null) changes = new ChangeCollection();
                 switch (t.Current.Name) {
                     case "file":
                         changes.Add(new FileChange(t.Current));

@@ -93,6 +93,8 @@ namespace FENRATRA.Updates
 
             XPathNavigator nav = new XPathDocument(reader).CreateNavigator();
 
+            LoadAdapters(nav);
+
             updates = new UpdateCollection();
 
             XPathNodeIterator it = nav.Select("//updates/update");
@@ -166,10 +168,10 @@ namespace FENRATRA.Updates
                 updates.Add(update);
             }
             
+            progress = new ProgressDialog("Please wait..", "Please wait while updates are installed..");
+
             Thread thread = new Thread(new ThreadStart(updater));
             thread.Start();
-
-            progress = new ProgressDialog("Please wait..", "Please wait while updates are installed..");
 
             progress.Bytes = false;
 

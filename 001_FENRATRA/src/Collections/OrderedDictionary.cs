@@ -44,6 +44,8 @@ namespace FENRATRA.Collections
             }
             set
             {
+                if (!ContainsKey(key))
+                    order.Add(key);
                 base[key] = value;
             }
         }

@@ -72,7 +72,7 @@ namespace FENRATRA.Items
             if (key[key.Length - 1] == '|')
             {
                 key = key.Substring(0, key.Length - 1);
-                postfix = db.OrSeperator;
+                prefix = db.OrSeperator;
             }
             else if (key[0] == '&')
             {
@@ -82,7 +82,7 @@ namespace FENRATRA.Items
             else if (key[key.Length - 1] == '&')
             {
                 key = key.Substring(0, key.Length - 1);
-                postfix = db.AndSeperator;
+                prefix = db.AndSeperator;
             }
             else
             {
@@ -634,7 +634,10 @@ namespace FENRATRA.Items
             get
             {
                 if (sorting == null)
+                {
                     sorting = new ItemSorting();
+                    sorting.ItemSortingChanged += OnItemSortingChanged;
+                }
 
                 return sorting;
             }
@@ -658,7 +661,10 @@ namespace FENRATRA.Items
             get
             {
                 if (grouping == null)
+                {
                     grouping = new ItemGrouping();
+                    grouping.ItemGroupingChanged += OnItemGroupingChanged;
+                }
 
                 return grouping;
             }
@@ -682,10 +688,11 @@ namespace FENRATRA.Items
             get { return autoReload; }
             set
             {
-                if (value != autoReload && value != ItemSetReloadMethod.None && sqlChanged)
+                if (value != autoReload)
+                {
+                    autoReload = value;
                     DoAutoReload();
-
-                autoReload = value;
+                }
             }
         }
 
@@ -995,6 +1002,10 @@ namespace FENRATRA.Items
         virtual protected void LoadItems()
         {
             Reset();
+            // A canceled load leaves its flag and its queued rows behind.
+            canceled = false;
+            lock (queueLock)
+                queue.Clear();
             LoadConstructors();
             loading = true;
             timer.Start();

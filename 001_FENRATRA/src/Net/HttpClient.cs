@@ -314,7 +314,7 @@ namespace FENRATRA.Net {
             {
             	// dls starts as a copy of every download; entries the user declines are removed
             	// from it, and it replaces downloads at the end.
-            	DownloadCollection dls = new DownloadCollection();
+            	DownloadCollection dls = new DownloadCollection(downloads.Tag);
                 int extistingFiles = 0;
 
             	for (int i = 0; i < downloads.Count; i++)
@@ -387,15 +387,16 @@ namespace FENRATRA.Net {
                                     }
                                     else
                                     {
-                                        // Choosing "no" for all subtracts the size of every
-                                        // download, not only the remaining existing ones.
-                                        for (int x = 0; x < downloads.Count; x++)
+                                        // Choosing "no" for all drops this and every later
+                                        // existing file, and their sizes.
+                                        for (int x = i; x < downloads.Count; x++)
                                         {
-                                            total -= downloads[x].FileSize;
+                                            if (downloads[x].Destination.Exists)
+                                            {
+                                                total -= downloads[x].FileSize;
+                                                dls.Remove(downloads[x]);
+                                            }
                                         }
-                                        // RemoveRange keeps the item at i and everything before
-                                        // it; only entries after i are dropped.
-                                        dls.RemoveRange(i, downloads.Count - (i + 1));
                                         break;
                                     }
                                 }
@@ -836,10 +837,8 @@ namespace FENRATRA.Net {
             }
 
             lock (jobLock) {
-                // getJob returns -1 after advancing current, so the completion event fires only in
-                // the thread that sees the index equal to the list length plus running threads;
-                // other threads just decrement the count.
-                if (i == downloads.Count + currentThreads) {
+                // The completion event fires in the last thread to leave, after every job is done.
+                if (currentThreads == 1 && !failed) {
                     try {
                         FilesDownloadedEventHandler ag = FilesDownloaded;
                         if (ag != null)

@@ -61,6 +61,8 @@ namespace FENRATRA.Utils
         private void parseArgs(string[] args)
         {
             values = new Dictionary<string, List<string>>();
+            foreach (ArgumentOption option in argoptions.Values)
+                if (option.Long != null) words[option.Long] = option.Short;
             for (int i = -1; ++i < args.Length;)
             {
                 if (args[i][0] == '-')
@@ -99,7 +101,7 @@ namespace FENRATRA.Utils
                             values.Add(key, new List<string>());
                             if (argoptions[words[key]].Default != string.Empty)
                             {
-                                values[words[key]].Add(argoptions[words[key]].Default); parameters++;
+                                values[key].Add(argoptions[words[key]].Default); parameters++;
                             }
                         }
                     }

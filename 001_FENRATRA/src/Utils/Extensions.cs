@@ -24,10 +24,10 @@ namespace FENRATRA.Utils
         {
             float h, s, v;
             self.ToHSVN(out h, out s, out v);
-            h += 120f/360f;
-            h = (h > 360f) ? h - 360f : h;
-            v += 120f/360f;
-            v = (v > 1f) ? 1f - v : v;
+            h += 120f;
+            h = (h >= 360f) ? h - 360f : h;
+            v = v / 255f + 120f/360f;
+            v = (v > 1f) ? v - 1f : v;
             return FromHSVN(h, s, v);
         }
 
