@@ -34,10 +34,18 @@ namespace FENRATRA.Tests
         /// </summary>
         public static void OnDialog(Action<Form> act)
         {
+            OnDialog(null, act);
+        }
+
+        /// <summary>
+        /// The same, for the first dialog that has a button starting with the given text.
+        /// </summary>
+        public static void OnDialog(string button, Action<Form> act)
+        {
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && (button == null || Find<Button>(f, b => b.Text.StartsWith(button)) != null));
                 if (form == null) return;
                 timer.Stop();
                 timer.Dispose();
@@ -92,6 +100,12 @@ namespace FENRATRA.Tests
         public static void Click(Form form, string text)
         {
             Find<Button>(form, b => b.Text.StartsWith(text)).PerformClick();
+        }
+
+        /// <summary>All the label text of a dialog, one label a line.</summary>
+        public static string Text(Control parent)
+        {
+            return string.Join("\n", parent.Controls.Cast<Control>().Select(c => (c is Label ? c.Text + "\n" : "") + Text(c)).Where(t => t.Length > 0));
         }
     }
 }

@@ -45,7 +45,11 @@ namespace Stubs.Data
         public string OrSeperator { get { return " OR "; } }
         public bool QuoteInteger { get { return false; } }
         public bool NamedParameters { get { return false; } }
-        public bool FileBased { get { return true; } }
+        /// <summary>
+        /// Reported false: SQLChange's path for file-based databases asks WMI for the free disk
+        /// space first, which throws under Mono, so the SQL changes run on the plain path here.
+        /// </summary>
+        public bool FileBased { get { return false; } }
         public string ConnectionString { get { return builder.ConnectionString; } }
 
         public void FromConnectionString(string connectionString)

@@ -193,15 +193,17 @@ namespace System.Windows.API.Library
 
         private Label AddLabel(FlowLayoutPanel page, string text, Icon icon)
         {
-            Label l = new Label { Text = text ?? string.Empty, AutoSize = true, MaximumSize = new Size(420, 0), Margin = new Padding(3, 3, 3, 8) };
-            if (icon != null)
+            Label l = new Label { Text = text ?? string.Empty, AutoSize = true, MaximumSize = new Size(icon != null ? 380 : 420, 0), Margin = new Padding(3, 3, 3, 8) };
+            l.Visible = !string.IsNullOrEmpty(text);
+            if (icon == null)
             {
-                l.Image = icon.ToBitmap();
-                l.ImageAlign = ContentAlignment.MiddleLeft;
-                l.Padding = new Padding(icon.Width + 6, 4, 0, 4);
+                page.Controls.Add(l);
+                return l;
             }
-            l.Visible = !string.IsNullOrEmpty(text) || icon != null;
-            page.Controls.Add(l);
+            FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = Padding.Empty };
+            row.Controls.Add(new PictureBox { Image = icon.ToBitmap(), Size = new Size(icon.Width, icon.Height), SizeMode = PictureBoxSizeMode.StretchImage });
+            row.Controls.Add(l);
+            page.Controls.Add(row);
             return l;
         }
 
