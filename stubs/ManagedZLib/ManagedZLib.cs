@@ -30,10 +30,6 @@ namespace ManagedZLib
         public Decompress(Stream compressed)
         {
             counter = new Counter(compressed);
-            int cmf = counter.ReadByte(), flg = counter.ReadByte();
-            if (cmf < 0 || flg < 0 || (cmf & 0x0F) != 8 || ((cmf << 8) | flg) % 31 != 0)
-                throw new ZLibException("Not a zlib stream.", null);
-            inflater = new DeflateStream(counter, CompressionMode.Decompress, true);
         }
 
         public ulong BytesIn { get { return (ulong)counter.Count; } }
@@ -41,6 +37,14 @@ namespace ManagedZLib
         public int Read(byte[] buffer, int offset, int count)
         {
             if (!ManagedZLib.Initialized) throw new ZLibException("ZLib is not initialized.", null);
+            if (inflater == null)
+            {
+                // The two-byte zlib header: deflate method, and a check value divisible by 31.
+                int cmf = counter.ReadByte(), flg = counter.ReadByte();
+                if (cmf < 0 || flg < 0 || (cmf & 0x0F) != 8 || ((cmf << 8) | flg) % 31 != 0)
+                    throw new ZLibException("Not a zlib stream.", null);
+                inflater = new DeflateStream(counter, CompressionMode.Decompress, true);
+            }
             try
             {
                 return inflater.Read(buffer, offset, count);
@@ -51,7 +55,7 @@ namespace ManagedZLib
             }
         }
 
-        public void Close() { inflater.Dispose(); }
+        public void Close() { if (inflater != null) inflater.Dispose(); }
 
         /// <summary>Passes reads through and counts the bytes.</summary>
         private class Counter : Stream

@@ -133,7 +133,7 @@ namespace System.Windows.API.Library
             form = new Form { Text = Caption ?? string.Empty, FormBorderStyle = FormBorderStyle.FixedDialog, MaximizeBox = false, MinimizeBox = Minimizable,
                 ShowInTaskbar = Owner == IntPtr.Zero, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Padding = new Padding(10) };
             form.StartPosition = StartupLocation == TaskDialogStartupLocation.CenterOwner && Owner != IntPtr.Zero ? FormStartPosition.CenterParent : FormStartPosition.CenterScreen;
-            FlowLayoutPanel page = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = false };
+            FlowLayoutPanel page = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = false, MinimumSize = new Size(360, 0) };
             form.Controls.Add(page);
             instruction = AddLabel(page, Instruction, Icon);
             instruction.Font = new Font(instruction.Font.FontFamily, 11f, FontStyle.Bold);
@@ -148,6 +148,8 @@ namespace System.Windows.API.Library
                     b.Control.Click += (s, e) => { ClickedButton = b.Name; Finish(TaskDialogResult.CustomButtonClicked); };
                 }
                 page.Controls.Add(c.Control);
+                // The first button is the default one.
+                if (b != null && form.AcceptButton == null) form.AcceptButton = (IButtonControl)b.Control;
             }
             if (!string.IsNullOrEmpty(ExpandedText))
             {
@@ -164,7 +166,7 @@ namespace System.Windows.API.Library
                 check = new CheckBox { Text = CheckBoxText, Checked = CheckBoxChecked, AutoSize = true };
                 page.Controls.Add(check);
             }
-            FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right };
+            FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, WrapContents = false };
             for (int i = 0; i < 7; i++)
             {
                 if (((int)StandardButtons & (1 << i)) == 0) continue;
