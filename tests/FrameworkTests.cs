@@ -153,6 +153,8 @@ namespace FENRATRA.Tests
         {
             using (var db = Filled())
             {
+                // Enough rows that the cancel lands while the set is still loading.
+                db.Execute("INSERT INTO settings (settingName) WITH RECURSIVE n(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM n WHERE x < 5000) SELECT 'n' || x FROM n");
                 var set = new ItemSet(db, "settings");
                 set.BeginLoad();
                 Assert.True(set.Loading);
@@ -160,8 +162,8 @@ namespace FENRATRA.Tests
                 System.Threading.Thread.Sleep(300);
                 var load = new System.Threading.Thread(set.Load);
                 load.Start();
-                Assert.True(load.Join(5000));
-                Assert.Equal(3, set.Values.Count);
+                Assert.True(load.Join(20000));
+                Assert.Equal(5003, set.Values.Count);
             }
         }
     }

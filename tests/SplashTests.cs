@@ -170,10 +170,12 @@ namespace FENRATRA.Tests
         static string FullProgramFolder()
         {
             string prog = ProgramFolder("updater.exe", "bcprog4.exe");
-            Directory.CreateDirectory(Path.Combine(prog, "Microsoft Shared\\DAO"));
+            // Named with its backslash, so not through System.IO, which MONO_IOMAP rewrites.
+            Mono.Unix.Native.Syscall.mkdir(Path.Combine(prog, "Microsoft Shared\\DAO"), Mono.Unix.Native.FilePermissions.ACCESSPERMS);
+            new Mono.Unix.UnixFileInfo(Path.Combine(prog, "Microsoft Shared\\DAO/dao350.dll")).Create().Close();
             foreach (string f in new[] { "eraser.ico", "handmove.cur", "handpoint.cur", "dalrario.ico", "ManagedZLib.dll", "msvcr71.dll", "keylib32.dll", "machnm32.sys",
                 "machnm64.sys", "FENRATRA.Framework.dll", "FENRATRA.Updates.dll", "FENRATRA.Options.dll", "msinet.ocx", "mscomctl.ocx", "comdlg32.ocx", "mswinsck.ocx",
-                "msflxgrd.ocx", "tabctl32.ocx", "mscomct2.ocx", "zlibocx2.dll", "msvbvm60.dll", "Microsoft Shared\\DAO/dao350.dll" })
+                "msflxgrd.ocx", "tabctl32.ocx", "mscomct2.ocx", "zlibocx2.dll", "msvbvm60.dll" })
                 File.WriteAllText(Path.Combine(prog, f), "in place");
             return prog;
         }

@@ -165,8 +165,16 @@ namespace FENRATRA.Tests
 
             string said = null;
             Helpers.OnDialog("OK", f => { said = Helpers.Text(f); Helpers.Click(f, "OK"); });
+            string cwd = Environment.CurrentDirectory;
             Environment.CurrentDirectory = install;
-            new UpdateRunner().Run(new FileInfo(Path.Combine(backup, "updates.manifest")));
+            try
+            {
+                new UpdateRunner().Run(new FileInfo(Path.Combine(backup, "updates.manifest")));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
 
             Assert.Contains("Updates installed successfully.", said);
             Assert.Equal("new a", File.ReadAllText(Path.Combine(install, "a.txt")));
