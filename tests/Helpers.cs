@@ -97,6 +97,14 @@ namespace FENRATRA.Tests
             return listener;
         }
 
+        /// <summary>Waits (up to ten seconds) for a file that another process writes, and reads it.</summary>
+        public static string WaitForText(string file)
+        {
+            for (int i = 0; i < 100 && !(File.Exists(file) && new FileInfo(file).Length > 0); i++) System.Threading.Thread.Sleep(100);
+            System.Threading.Thread.Sleep(100);
+            return File.ReadAllText(file).Trim();
+        }
+
         public static void Click(Form form, string text)
         {
             Find<Button>(form, b => b.Text.StartsWith(text)).PerformClick();

@@ -50,16 +50,10 @@ namespace FENRATRA.Tests
             string dir = Helpers.TempDir();
             foreach (string p in programs)
             {
-                File.WriteAllText(Path.Combine(dir, p), "#!/bin/sh\necho \"$@\" >> '" + Path.Combine(dir, p + ".log") + "'\n");
+                File.WriteAllText(Path.Combine(dir, p), "#!/bin/sh\necho \"[$@]\" >> '" + Path.Combine(dir, p + ".log") + "'\n");
                 Mono.Unix.Native.Syscall.chmod(Path.Combine(dir, p), Mono.Unix.Native.FilePermissions.ACCESSPERMS);
             }
             return dir;
-        }
-
-        static string WaitFor(string file)
-        {
-            for (int i = 0; i < 100 && !File.Exists(file); i++) System.Threading.Thread.Sleep(100);
-            return File.ReadAllText(file).Trim();
         }
 
         static void InProcess(string prog, string data)
@@ -103,7 +97,7 @@ namespace FENRATRA.Tests
 
                 Set("ShowSplash", false);
                 Call("LaunchSplash");
-                Assert.Equal("", WaitFor(Path.Combine(prog, "bcprog4.exe.log")));
+                Assert.Equal("[]", Helpers.WaitForText(Path.Combine(prog, "bcprog4.exe.log")));
             }
         }
 
@@ -124,7 +118,7 @@ namespace FENRATRA.Tests
                 Call("InstallRequirements", list);
                 Assert.Contains("Some files still need to be installed", asked);
                 Assert.Equal("icon", File.ReadAllText(Path.Combine(data, "eraser.ico")));
-                Assert.Equal("-il", WaitFor(Path.Combine(prog, "dalrario.exe.log")));
+                Assert.Equal("[-il]", Helpers.WaitForText(Path.Combine(prog, "dalrario.exe.log")));
             }
         }
 
@@ -186,7 +180,7 @@ namespace FENRATRA.Tests
             string prog = FullProgramFolder(), manifest = Path.Combine(DataPath, "updates.manifest");
             File.WriteAllText(manifest, "<updates><update major='1' minor='0' build='0' revision='9' date='1700000000'><type>Normal</type><description>d</description><changes/></update></updates>");
             Assert.Equal(0, Run(prog));
-            Assert.Equal(DataPath + " " + prog, WaitFor(Path.Combine(prog, "updater.exe.log")));
+            Assert.Equal("[" + DataPath + " " + prog + "]", Helpers.WaitForText(Path.Combine(prog, "updater.exe.log")));
             File.Delete(manifest);
         }
 

@@ -112,8 +112,7 @@ namespace FENRATRA.Tests
             Mono.Unix.Native.Syscall.chmod(Path.Combine(install, "updater.exe"), Mono.Unix.Native.FilePermissions.ACCESSPERMS);
             updater.ParentWindow = (IntPtr)1;
             updater.ApplyUpdates(ReadXml(), null);
-            for (int i = 0; i < 50 && !File.Exists(started); i++) System.Threading.Thread.Sleep(100);
-            Assert.Equal(backup + " " + install, File.ReadAllText(started).Trim());
+            Assert.Equal(backup + " " + install, Helpers.WaitForText(started));
             Assert.True(updater.ManifestExists);
         }
 
