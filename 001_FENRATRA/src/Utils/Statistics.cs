@@ -323,7 +323,13 @@ namespace FENRATRA.Utils {
         /// </summary>
         [Guid("C3C9C064-DF8E-4156-9F7C-AA459370230F"), ComVisible(true)]
         public struct StockPrice {
-            public DateTime Date;
+            /// <summary>
+            /// The date as the host lays it out, an OLE Automation date (what a DateTime field
+            /// marshals as); Mono marshals no DateTime field, so Date converts this one.
+            /// </summary>
+            [MarshalAs(UnmanagedType.R8)]
+            public double OADate;
+            public DateTime Date { get { return DateTime.FromOADate(OADate); } set { OADate = value.ToOADate(); } }
             [MarshalAs(UnmanagedType.R4)]
             public float Open;
             [MarshalAs(UnmanagedType.R4)]
@@ -338,8 +344,11 @@ namespace FENRATRA.Utils {
             public float Split;
             [MarshalAs(UnmanagedType.I1)]
             public byte Bad;
-            [MarshalAs(UnmanagedType.BStr)]
-            public string CandlestickPattern;
+            /// <summary>
+            /// A BSTR, which Mono does not marshal inside a structure; CandlestickPattern reads it.
+            /// </summary>
+            public IntPtr CandlestickPatternBStr;
+            public string CandlestickPattern { get { return CandlestickPatternBStr == IntPtr.Zero ? null : Marshal.PtrToStringBSTR(CandlestickPatternBStr); } }
             [MarshalAs(UnmanagedType.VariantBool)]
             public bool Buy;
             [MarshalAs(UnmanagedType.VariantBool)]

@@ -112,14 +112,13 @@ namespace FENRATRA.Options {
                 var tosProvider = new FENRATRA.Options.ThinkOrSwim.TOSOptions();
                 try
                 {
-                    // The loop retries login until it succeeds, the user declines Retry, or the
-                    // login dialog returns OK. An OK from the dialog leaves the loop without
-                    // checking the new credentials.
-                    while (!tosProvider.Login((String)userSettings["optionsUser"], (String)userSettings["optionsPassword"]))
+                    // The loop retries login with the credentials the login dialog saved until it
+                    // succeeds, or the user declines Retry or cancels the dialog.
+                    while (!tosProvider.Login(userSettings["optionsUser"] as String, userSettings["optionsPassword"] as String))
                     {
                         if (UX.Prompt.Show("Login to Think Or Swim failed.", "Think Or Swim Login", UX.PromptStandardButtons.Cancel | UX.PromptStandardButtons.Retry, UX.PromptStandardIcon.Error, owner, UX.PromptDefaultStandardButton.Default, "Please check your username and password and try again.").StandardButton != UX.PromptStandardButton.Retry) return;
                         frmOptionsLogin optionsLogin = new frmOptionsLogin();
-                        if (optionsLogin.ShowDialog(owner, userSettings) == DialogResult.OK) break;
+                        if (optionsLogin.ShowDialog(owner, userSettings) != DialogResult.OK) return;
                     }
                 }
                 catch (CommunicationException ex)
@@ -166,7 +165,7 @@ namespace FENRATRA.Options {
 			CloseRealtimeOptions();
 			var tosProvider = new FENRATRA.Options.ThinkOrSwim.TOSOptions();
 			try {
-				if(tosProvider.Login((String)userSettings["optionsUser"], (String)userSettings["optionsPassword"]) == false) {
+				if(tosProvider.Login(userSettings["optionsUser"] as String, userSettings["optionsPassword"] as String) == false) {
 					if(UX.Prompt.Show("Login to Think Or Swim failed.", "Think Or Swim Login", UX.PromptStandardButtons.Cancel | UX.PromptStandardButtons.Retry, UX.PromptStandardIcon.Error, owner, UX.PromptDefaultStandardButton.Default, "Please check your username and password and try again.").StandardButton == UX.PromptStandardButton.Retry) {
 						frmOptionsLogin optionsLogin = new frmOptionsLogin();
 						if(optionsLogin.ShowDialog(owner, userSettings) == DialogResult.OK) {

@@ -12,17 +12,17 @@ namespace FENRATRA.Options
     }
 
     /// <summary>
-    /// What the theoretical calculator shows for each price: the option's value, the profit in
-    /// money or per cent, or per cent gain with money lost (PercentGainProfitLoss picks one of the
-    /// last two by the sign of the result).
+    /// What the theoretical calculator shows for each price: per cent gain with money lost
+    /// (PercentGainProfitLoss, the default, picks by the sign of the result), the option's value,
+    /// or the profit in money or per cent.
     /// </summary>
     [ComVisible(true)]
     public enum ShowTheorheticalType
     {
+        PercentGainProfitLoss,
         Value,
         Profit,
         ProfitPercent,
-        PercentGainProfitLoss,
         ProfitLoss,
         PercentGain
     }

@@ -67,9 +67,9 @@ namespace FENRATRA.Options
             set
             {
                 daysToExpire = value;
-                // Uses the current time, not midnight, so Expiration carries today's time of day
-                // plus the given days.
-                expiration = DateTime.Now.Add(new TimeSpan(value, 0, 0, 0));
+                // Midnight of the expiry day, so the same chain read again has the same
+                // Expiration.
+                expiration = DateTime.Today.AddDays(value);
             }
         }
 

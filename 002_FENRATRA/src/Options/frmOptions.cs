@@ -491,7 +491,7 @@ namespace FENRATRA.Options
 
 			if (quote.TheoVal != quote.Empty)
 				li.Text = Math.Round(quote.TheoVal, 2).ToString("N2").ToString();
-			else
+			else if (li.Text == string.Empty)
 				li.Text = "?";
 
 			if (quote.Bid != quote.Empty)
@@ -510,7 +510,10 @@ namespace FENRATRA.Options
 
 			li.SubItems[5].BackColor = Color.LightGray;
 
-			update(6, Math.Round(quote.Intrinsic, 2).ToString("N2"));
+			if (quote.Intrinsic != quote.Empty)
+				update(6, Math.Round(quote.Intrinsic, 2).ToString("N2"));
+			else
+				update(6, "?");
 			if (quote.TimeValue != quote.Empty)
 			{
 				update(7, Math.Round(quote.TimeValue, 2).ToString("N2"));

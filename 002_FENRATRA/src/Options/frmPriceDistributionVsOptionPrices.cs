@@ -204,6 +204,7 @@ namespace FENRATRA.Options
 					}
 					if (Math.Abs(prevStrike-cur) < _strikeIncrement)
 						 _strikeIncrement = Math.Abs(prevStrike-cur);
+					prevStrike = cur;
 				}
 				List<double> putPrices = new List<double>();
 				List<double> putStrikes = new List<double>();
@@ -297,6 +298,7 @@ namespace FENRATRA.Options
 					}
 					if (Math.Abs(prevStrikeV-cur) < _strikeIncrement)
 						 _strikeIncrement = Math.Abs(prevStrikeV-cur);
+					prevStrikeV = cur;
 				}
 				callStrikes.Add((double)quotes[StockOptionType.Call].Keys[callAtmIndex]);
 				// A call struck above the last price has no intrinsic value, so its whole ask is

@@ -376,7 +376,7 @@ namespace FENRATRA.Options
 			switch (showType)
 			{
 				case ShowTheorheticalType.PercentGainProfitLoss:
-					return GetShowLabel((profitPercent < 0 ? ShowTheorheticalType.ProfitLoss : ShowTheorheticalType.PercentGain), diffQuote, quote);
+					return GetShowLabel((profitPercent < 0 ? ShowTheorheticalType.Profit : ShowTheorheticalType.ProfitPercent), diffQuote, quote);
 				case ShowTheorheticalType.ProfitPercent:
 					return string.Format("{0:N1}%", profitPercent);
 				case ShowTheorheticalType.Profit:

@@ -34,6 +34,13 @@ namespace FENRATRA.Options.ThinkOrSwim {
 
         public string LastPassword { get; private set; }
 
+        /// <summary>
+        /// The provider's web server, a setting like the library's others.
+        /// </summary>
+        internal static string Root {
+            get { return BC4Helper.GetBC4Setting("Options", "Provider Root", "https://www.thinkorswim.com"); }
+        }
+
         #endregion
 
         #region IOptionProvider Members
@@ -44,7 +51,7 @@ namespace FENRATRA.Options.ThinkOrSwim {
                 LastPassword = password;
 
                 // Get the initial cookie
-                HttpWebRequest req = PrepareRequest("https://www.thinkorswim.com/tos/displayWbtLogin.tos?loginTarget=/wbt/WBT.tos");
+                HttpWebRequest req = PrepareRequest(Root + "/tos/displayWbtLogin.tos?loginTarget=/wbt/WBT.tos");
 
                 // Pull the cookie from the initial request.
                 HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
@@ -75,7 +82,7 @@ namespace FENRATRA.Options.ThinkOrSwim {
                 post.Append("&server_submit.x=49&server_submit.y=7&server_submit=Login");
 
                 // Properties are still null here, so no accountCode is prepended to this form.
-                req = PrepareRequest("https://www.thinkorswim.com/tos/wbt/wbtLoginVerification.tos?loginTarget=/wbt/WBT.tos", post.ToString(), false, "https://www.thinkorswim.com/tos/displayWbtLogin.tos?loginTarget=/wbt/WBT.tos");
+                req = PrepareRequest(Root + "/tos/wbt/wbtLoginVerification.tos?loginTarget=/wbt/WBT.tos", post.ToString(), false, Root + "/tos/displayWbtLogin.tos?loginTarget=/wbt/WBT.tos");
                 req.Headers.Add(HttpRequestHeader.Cookie, cookie);
                 req.Headers.Add(HttpRequestHeader.AcceptLanguage, "en-us");
                 // Redirects are not followed so the verification response itself is inspected. A
@@ -84,12 +91,14 @@ namespace FENRATRA.Options.ThinkOrSwim {
                 req.AllowAutoRedirect = false;
 
                 resp = (HttpWebResponse)req.GetResponse();
+                HttpStatusCode status = resp.StatusCode;
+                resp.Close();
 
-                if(resp.StatusCode == HttpStatusCode.OK)
+                if(status == HttpStatusCode.OK)
                     return false;
 
-                HttpWebRequest propertiesRequest = (HttpWebRequest)WebRequest.Create("https://www.thinkorswim.com/tos/wbt/userPropertiesJSON.jsp");
-                propertiesRequest.Referer = "https://www.thinkorswim.com/tos/wbt/WBT.tos";
+                HttpWebRequest propertiesRequest = (HttpWebRequest)WebRequest.Create(Root + "/tos/wbt/userPropertiesJSON.jsp");
+                propertiesRequest.Referer = Root + "/tos/wbt/WBT.tos";
                 propertiesRequest.Headers.Add(HttpRequestHeader.Cookie, cookie);
                 propertiesRequest.Method = "GET";
 
@@ -126,7 +135,7 @@ namespace FENRATRA.Options.ThinkOrSwim {
                 post = "updatesOnly=true&" + post;
 
             try {
-                HttpWebRequest req = PrepareRequest("https://www.thinkorswim.com/tos/json/quote",
+                HttpWebRequest req = PrepareRequest(Root + "/tos/json/quote",
                                                     post);
 
                 StreamReader reader = new StreamReader(req.GetResponse().GetResponseStream());
@@ -152,7 +161,7 @@ namespace FENRATRA.Options.ThinkOrSwim {
             stockSymbol = TranslateSymbol(stockSymbol);
             StockOptionChainCollection chains = new StockOptionChainCollection();
             try {
-                HttpWebRequest req = PrepareRequest("https://www.thinkorswim.com/tos/json/option-chain",
+                HttpWebRequest req = PrepareRequest(Root + "/tos/json/option-chain",
                                                     "symbol=" + stockSymbol);
 
                 StreamReader reader = new StreamReader(req.GetResponse().GetResponseStream());
@@ -161,6 +170,9 @@ namespace FENRATRA.Options.ThinkOrSwim {
                 reader.Close();
 
                 TosChain tosChain = JsonConvert.DeserializeObject<TosChain>(text);
+                // A symbol without options comes back with an error and no series.
+                if(tosChain.Series == null)
+                    return null;
 
                 // Each expiry series becomes one chain, with calls and puts keyed by strike.
                 foreach(TosChainSeries series in tosChain.Series) {
@@ -253,7 +265,7 @@ namespace FENRATRA.Options.ThinkOrSwim {
             {
                 // The body is already written inside PrepareRequest, which wraps its own
                 // WebException, so this call sits outside the try.
-                HttpWebRequest req = PrepareRequest("https://www.thinkorswim.com/tos/json/quote",
+                HttpWebRequest req = PrepareRequest(Root + "/tos/json/quote",
                                                     post.ToString());
 
                 try {

@@ -1,0 +1,1 @@
+CREATE TABLE symbolhistory (symbol TEXT(20), historyDate DATETIME)
