@@ -1,0 +1,197 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using FENRATRA.Options;
+using FENRATRA.QualaLin;
+using FENRATRA.Utils;
+using Microsoft.Win32;
+using Xunit;
+
+namespace FENRATRA.Tests
+{
+    /// <summary>
+    /// The library's jobs as the host calls them, against the provider stand-in started for each
+    /// test class; the library finds it through its "Provider Root" setting.
+    /// </summary>
+    public class OptionsTests : IDisposable
+    {
+        readonly Process server;
+
+        public OptionsTests()
+        {
+            int port = new Random().Next(40000, 50000);
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OptionsServer.exe") + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+            server.StandardOutput.ReadLine();
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\VB and VBA Program Settings\QualaLin4\Options", "Provider Root", "http://127.0.0.1:" + port);
+        }
+
+        public void Dispose()
+        {
+            server.Kill();
+        }
+
+        static Settings Settings(string user, string password)
+        {
+            Settings settings = new Settings(Helpers.Database("settings.sql"));
+            if (user != null)
+            {
+                settings["optionsUser"] = user;
+                settings["optionsPassword"] = password;
+            }
+            return settings;
+        }
+
+        [DllImport("libc")]
+        static extern IntPtr mmap(IntPtr address, UIntPtr length, int protection, int flags, int fd, IntPtr offset);
+
+        /// <summary>The 32-bit host's price block, below 2 GB: +12 the data, +16 the count, 48-byte records.</summary>
+        static IntPtr Prices(int count)
+        {
+            IntPtr mem = mmap(IntPtr.Zero, (UIntPtr)(count * 48 + 128), 0x3, 0x02 | 0x20 | 0x40, -1, IntPtr.Zero);
+            IntPtr strct = mem + 8, data = mem + 64;
+            Marshal.WriteInt32(mem, strct.ToInt32());
+            Marshal.WriteInt32(strct + 12, data.ToInt32());
+            Marshal.WriteInt32(strct + 16, count);
+            for (int i = 0; i < count; i++)
+            {
+                float close = (float)(50 + 5 * Math.Sin(i / 9.0) + i * 0.01);
+                Marshal.WriteInt64(data + i * 48, BitConverter.DoubleToInt64Bits(DateTime.Today.AddDays(i - count).ToOADate()));
+                foreach (int at in new[] { 8, 12, 16, 20 })
+                    Marshal.WriteInt32(data + i * 48 + at, BitConverter.ToInt32(BitConverter.GetBytes(close), 0));
+                Marshal.WriteInt64(data + i * 48 + 24, 2000000000L);
+            }
+            return mem;
+        }
+
+        [Fact]
+        public void RealtimeWindowFillsAndRefreshesAfterAFailedLoginAndTheLoginDialog()
+        {
+            Settings settings = Settings(null, null);
+            string[] row = null;
+            string highlighted = null;
+            Helpers.OnDialog("Retry", failed =>
+            {
+                Helpers.OnDialog("OK", login =>
+                {
+                    Helpers.Find<TextBox>(login, t => !t.UseSystemPasswordChar).Text = "demo";
+                    Helpers.Find<TextBox>(login, t => t.UseSystemPasswordChar).Text = "secret";
+                    Helpers.OnDialog("What If?", window =>
+                    {
+                        var list = Helpers.Find<ListView>(window, l => l.Name == "list");
+                        var timer = new Timer { Interval = 500 };
+                        int ticks = 0;
+                        timer.Tick += (s, e) =>
+                        {
+                            // A few refreshes after the list filled, the window is read and closed.
+                            if (list.Items.Count == 0 || ++ticks < 8) return;
+                            timer.Stop();
+                            row = list.Items.Cast<ListViewItem>().First().SubItems.Cast<ListViewItem.ListViewSubItem>().Select(i => i.Text).ToArray();
+                            highlighted = list.Items.Cast<ListViewItem>().Where(i => i.SubItems[5].Font.Bold).Select(i => i.SubItems[5].Text).FirstOrDefault();
+                            window.Close();
+                        };
+                        timer.Start();
+                    });
+                    Helpers.Click(login, "OK");
+                });
+                Helpers.Click(failed, "Retry");
+            });
+            new BC4Helper().ShowRealtimeOptions(IntPtr.Zero, "XYZ", settings);
+
+            Assert.Equal("demo", new Settings(settings.Database)["optionsUser"]);
+            Assert.NotNull(row);
+            Assert.NotEqual("?", row[0]);
+            Assert.Equal("40", row[5]);
+            Assert.InRange(double.Parse(row[6]), 11.9, 12.7);
+            Assert.Equal("52.5", highlighted);
+        }
+
+        [Fact]
+        public void AnUnknownSymbolHasNoOptions()
+        {
+            string said = null;
+            Helpers.OnDialog("OK", f => { said = Helpers.Text(f); Helpers.Click(f, "OK"); });
+            new BC4Helper().ShowRealtimeOptions(IntPtr.Zero, "FOO", Settings("demo", "secret"));
+            Assert.Contains("Options are not available for this symbol.", said);
+        }
+
+        [Fact]
+        public void CalculatorShowsGainsInPerCentAndLossesInMoney()
+        {
+            var stock = new Stock { Symbol = "XYZ", Last = 52.3f, Open = 51f, High = 53f, Low = 50f };
+            var chain = new StockOptionChain(46);
+            var quotes = new StockOptionQuotes();
+            foreach (float strike in new[] { 47.5f, 50f, 52.5f, 55f, 57.5f })
+            {
+                var option = new StockOption("XYZ" + strike, strike, StockOptionType.Call);
+                chain.Calls.Add(option);
+                float theo = Math.Max(52.3f - strike, 0) + 2f;
+                quotes.Add(new StockOptionQuote(option) { Bid = theo - 0.1f, Ask = theo + 0.1f, TheoVal = theo, Intrinsic = Math.Max(52.3f - strike, 0) });
+            }
+            string[] cells = null;
+            Helpers.OnDialog("Show PT Chart", f =>
+            {
+                cells = Helpers.Find<ListView>(f, l => l.Items.Count > 0).Items.Cast<ListViewItem>().SelectMany(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>()).Select(i => i.Text).ToArray();
+                f.Close();
+            });
+            new BC4Helper().ShowTheorheticalCalculator(IntPtr.Zero, stock, chain, quotes, StockOptionType.Call);
+            Assert.Contains(cells, c => c.EndsWith("%"));
+            Assert.Contains(cells, c => c.StartsWith("-$"));
+        }
+
+        [Fact]
+        public void PriceDistributionOpensAfterLoggingInWithTheDialogsCredentials()
+        {
+            Settings settings = Settings("demo", "wrong");
+            string chain = null;
+            Helpers.OnDialog("Retry", failed =>
+            {
+                Helpers.OnDialog("OK", login =>
+                {
+                    Helpers.Find<TextBox>(login, t => t.UseSystemPasswordChar).Text = "secret";
+                    Helpers.OnDialog("Refresh", window =>
+                    {
+                        chain = Helpers.Find<ComboBox>(window, c => true).SelectedItem as string;
+                        window.Close();
+                    });
+                    Helpers.Click(login, "OK");
+                });
+                Helpers.Click(failed, "Retry");
+            });
+            ((IBCHelper)new BC4Helper()).ShowPriceDistributionVersusOptionPrices(IntPtr.Zero, "XYZ", 200, Prices(200), settings);
+            Assert.Equal(DateTime.Today.AddDays(18).ToString(), chain);
+        }
+
+        [Fact]
+        public void BestStartIndexAndOptionSymbols()
+        {
+            int best = ((IBCHelper)new BC4Helper()).GetBestStartIndex(IntPtr.Zero, "XYZ", 200, Prices(200), Settings(null, null));
+            Assert.InRange(best, 200 - 90, 200 - 44);
+            Assert.Equal("XYZ  120121C00042050", BC4Helper.GetOptionSymbol("XYZ", new DateTime(2012, 1, 21), StockOptionType.Call, 42.5f));
+            Assert.Throws<ArgumentException>(() => BC4Helper.GetOptionSymbol("XYZ", DateTime.Today, StockOptionType.Both, 1f));
+        }
+
+        [Fact]
+        public void AChainReadAgainHasTheSameExpiration()
+        {
+            Assert.Equal(new StockOptionChain { DaysToExpire = 18 }.Expiration, new StockOptionChain { DaysToExpire = 18 }.Expiration);
+            Assert.Equal(DateTime.Today.AddDays(18), new StockOptionChain { DaysToExpire = 18 }.Expiration);
+        }
+
+        [Fact]
+        public void RecentSymbolsAreListedNewestFirstAndTrimmed()
+        {
+            var recent = new RecentSymbols { UserAdapter = Helpers.Database("symbolhistory.sql") };
+            foreach (string symbol in new[] { "XYZ", "ABC", "DEF", "XYZ" })
+            {
+                recent.RecordSymbol(symbol);
+                System.Threading.Thread.Sleep(1100);
+            }
+            Assert.Equal(new[] { "XYZ", "DEF", "ABC" }, recent.GetSymbolHistory(5));
+            recent.TrimSymbolHistory(2);
+            Assert.Equal(new[] { "XYZ", "DEF" }, recent.GetSymbolHistory(5));
+        }
+    }
+}
