@@ -330,6 +330,16 @@ namespace FENRATRA.Tests
                 bar.State = ExProgressBarState.Error;
                 bar.Value = 40;
                 Assert.Equal(40d, bar.Value);
+
+                var combo = new ExComboBox();
+                form.Controls.Add(combo);
+                var helper = new EnumHelper(typeof(PromptStandardIcon), combo);
+                Assert.Equal(9, combo.Items.Count);
+                Assert.Equal("Blue Shield", helper[PromptStandardIcon.BlueShield].Display);
+                var cue = new ExTextBox { CueBanner = "Symbol" };
+                form.Controls.Add(cue);
+                Assert.Equal("Symbol", cue.CueBanner);
+                Assert.Equal(form.Handle, new WindowHandle(form.Handle).Handle);
             }
         }
     }
