@@ -340,6 +340,13 @@ namespace FENRATRA.Tests
                 form.Controls.Add(cue);
                 Assert.Equal("Symbol", cue.CueBanner);
                 Assert.Equal(form.Handle, new WindowHandle(form.Handle).Handle);
+                bool shown = false;
+                var balloon = new Balloon { Icon = SystemIcons.Information, Text = "Updates", Visible = true };
+                balloon.BalloonTipShown += b => shown = true;
+                balloon.Show(500, "Updates", "Two updates are ready", BalloonIcon.Info);
+                for (int i = 0; i < 20 && !shown; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                balloon.Dispose();
+                Assert.True(shown);
             }
         }
     }
