@@ -313,47 +313,19 @@ namespace Splash
 								// At least do damage control..
 								Close(0);
 							}
-
-							ReturnCode ret = LaunchElevated(Path.Combine(ProgramPath, "dalrario.exe"), "-il", false);
-							if (ret == ReturnCode.RestartRequired)
-							{
-								Prompt.Show("Libraries installed", "Libraries installed", PromptStandardButtons.OK, PromptStandardIcon.BlueShield, IntPtr.Zero, 0,
-									"Some libraries were installed which require QualaLin to be restarted. Please re-open QualaLin.");
-								Close(0);
-							}
 						}
 						break;
 					case InstallLocation.CDRom:
-						{
-							string cdPath;
-							while (string.IsNullOrEmpty(cdPath = FindCDRom()))
-								if (Prompt.Show("CD not found", "QualaLin", PromptStandardButtons.Retry | PromptStandardButtons.Cancel, PromptStandardIcon.Blue, IntPtr.Zero, 0, "The QualaLin installation CD could not be located. Please insert the disc and try again.").StandardButton == PromptStandardButton.Cancel)
-									Close(0);
-
-							var progressDialog = new ProgressDialog("QualaLin", "Please wait while required files are copied");
-							progressDialog.Tick += (sender, e) =>
-							{
-								lock (copyStatusLock)
-								{
-									e.Total = (uint) copyTotal;
-									e.Done = (uint) copyDone;
-									if (e.Marquee && e.Done > 0)
-										e.Marquee = false;
-								}
-							};
-
-							Thread copier = new Thread(CopyRequirements);
-							copier.Start(new CopierInfo<Requirement>(reqs, cdPath));
-							progressDialog.Show();
-
-							if (LaunchElevated(Path.Combine(ProgramPath, "dalrario.exe"), "-il", false) == ReturnCode.RestartRequired)
-							{
-								Prompt.Show("Libraries installed", "Libraries installed", PromptStandardButtons.OK, PromptStandardIcon.BlueShield, IntPtr.Zero, 0,
-									"Some libraries were installed which require QualaLin to be restarted. Please re-open QualaLin.");
-								Close(0);
-							}
-						}
+						CopyFromCD(reqs, CopyRequirements, "Please wait while required files are copied");
 						break;
+				}
+
+				ReturnCode ret = LaunchElevated(Path.Combine(ProgramPath, "dalrario.exe"), "-il", false);
+				if (ret == ReturnCode.RestartRequired)
+				{
+					Prompt.Show("Libraries installed", "Libraries installed", PromptStandardButtons.OK, PromptStandardIcon.BlueShield, IntPtr.Zero, 0,
+						"Some libraries were installed which require QualaLin to be restarted. Please re-open QualaLin.");
+					Close(0);
 				}
 			}
 		}
@@ -612,31 +584,8 @@ namespace Splash
 						break;
 					}
 				case InstallLocation.CDRom:
-					{
-						string cdPath;
-						while (string.IsNullOrEmpty(cdPath = FindCDRom()))
-							if (Prompt.Show("CD not found", "QualaLin", PromptStandardButtons.Retry | PromptStandardButtons.Cancel, PromptStandardIcon.Blue, IntPtr.Zero, 0, "The QualaLin installation CD could not be located. Please insert the disc and try again.").StandardButton == PromptStandardButton.Cancel)
-								Close(0);
-
-						// It won't take very long, but whatever - file access issues
-						var progressDialog = new ProgressDialog("QualaLin", "Please wait while databases are copied");
-						progressDialog.Tick += (sender, e) =>
-						                       	{
-						                       		lock (copyStatusLock)
-						                       		{
-						                       			e.Total = (uint) copyTotal;
-						                       			e.Done = (uint) copyDone;
-
-						                       			// There was a marquee initially
-						                       			if (e.Marquee && e.Done > 0)
-						                       				e.Marquee = false;
-						                       		}
-						                       	};
-
-						Thread copier = new Thread(CopyLicensedRequirements);
-						copier.Start(new CopierInfo<Download>(download, cdPath));
-						progressDialog.Show();
-					} 
+					// It won't take very long, but whatever - file access issues
+					CopyFromCD(download, CopyLicensedRequirements, "Please wait while databases are copied");
 					break;
 				default:
 					break;
@@ -644,6 +593,36 @@ namespace Splash
 
 			return true;
 		}
+		/// <summary>
+		/// Finds the CD (asking until it is inserted) and copies the files from it on another thread
+		/// while a progress dialog shows how far it got.
+		/// </summary>
+		static void CopyFromCD<T>(IList<T> files, ParameterizedThreadStart copy, string instruction) where T : Download
+		{
+			string cdPath;
+			while (string.IsNullOrEmpty(cdPath = FindCDRom()))
+				if (Prompt.Show("CD not found", "QualaLin", PromptStandardButtons.Retry | PromptStandardButtons.Cancel, PromptStandardIcon.Blue, IntPtr.Zero, 0, "The QualaLin installation CD could not be located. Please insert the disc and try again.").StandardButton == PromptStandardButton.Cancel)
+					Close(0);
+
+			var progressDialog = new ProgressDialog("QualaLin", instruction);
+			progressDialog.Tick += (sender, e) =>
+			                       	{
+			                       		lock (copyStatusLock)
+			                       		{
+			                       			e.Total = (uint) copyTotal;
+			                       			e.Done = (uint) copyDone;
+
+			                       			// There was a marquee initially
+			                       			if (e.Marquee && e.Done > 0)
+			                       				e.Marquee = false;
+			                       		}
+			                       	};
+
+			Thread copier = new Thread(copy);
+			copier.Start(new CopierInfo<T>(files, cdPath));
+			progressDialog.Show();
+		}
+
 		/// <summary>
 		/// Copies licensed requirements from the CD - runs asynchronously.
 		/// </summary>
