@@ -281,13 +281,12 @@ namespace FENRATRA.Items
                     AddParameter(cmd, info[column]);
                 if (id != 0)
                     AddParameter(cmd, id);
-                DBResult result = new DBResult(cmd.ExecuteNonQuery());
+                cmd.ExecuteNonQuery();
                 cmd.Dispose();
 
                 if (id == 0)
                 {
-                    result.LastInsertedID = Convert.ToUInt32(db.ExecuteScalar("SELECT @@IDENTITY"));
-                    id = result.LastInsertedID;
+                    id = Convert.ToUInt32(db.ExecuteScalar("SELECT @@IDENTITY"));
                     info[type.PrimaryKey, true] = id;
                 }
             }
