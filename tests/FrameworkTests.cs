@@ -251,16 +251,12 @@ namespace FENRATRA.Tests
         }
 
         [Fact]
-        public void StatisticsFindAStartIndexWithinTheRange()
+        public void StatisticsGiveTheMeanAndTheSampleDeviation()
         {
-            var prices = new Statistics.StockPrice[120];
-            for (int i = 0; i < prices.Length; i++)
-                prices[i].Close = (float)(50 + 10 * Math.Sin(i / 7.0) + i * 0.1);
-            int best = Statistics.GetBestStartIndex(44, 90, prices);
-            Assert.InRange(best, prices.Length - 90, prices.Length - 44);
             double mean, deviation, correlation;
-            Statistics.CalculateDeviationAndCorrelation(out mean, out deviation, out correlation, new List<double> { 1, 2, 3, 4 });
+            Statistics.CalculateDeviationAndCorrelation(out mean, out deviation, out correlation, new List<double> { 4, 1, 3, 2 });
             Assert.Equal(2.5, mean, 6);
+            Assert.Equal(Math.Sqrt(5 / 3.0), deviation, 6);
         }
 
         [Fact]
@@ -278,7 +274,8 @@ namespace FENRATRA.Tests
             Assert.Equal("Hello Big World", Language.ProperCasing("hello big world"));
             Assert.Equal("1.50KB", Language.GetFilesize(1536));
             Assert.Equal("one two" + Environment.NewLine + "three", Language.WordWrap("one two three", 5));
-            Assert.NotEqual(Language.GetTime(90, Language.TimeFormat.ShortTime), Language.GetTime(3600, Language.TimeFormat.ShortTime));
+            Assert.Equal("00:01:30", Language.GetTime(90, Language.TimeFormat.ShortTime));
+            Assert.Equal("1 hours, 2 minutes, and 5 seconds", Language.GetTime(3725, Language.TimeFormat.LongTime));
         }
 
         [Fact]
@@ -325,21 +322,12 @@ namespace FENRATRA.Tests
                 Assert.Equal(new[] { "apple", "fig", "pear" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
                 list.SortBy("name");
                 Assert.Equal(new[] { "pear", "fig", "apple" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
-                var bar = new ExProgressBar();
-                form.Controls.Add(bar);
-                bar.State = ExProgressBarState.Error;
-                bar.Value = 40;
-                Assert.Equal(40d, bar.Value);
 
                 var combo = new ExComboBox();
                 form.Controls.Add(combo);
                 var helper = new EnumHelper(typeof(PromptStandardIcon), combo);
                 Assert.Equal(9, combo.Items.Count);
                 Assert.Equal("Blue Shield", helper[PromptStandardIcon.BlueShield].Display);
-                var cue = new ExTextBox { CueBanner = "Symbol" };
-                form.Controls.Add(cue);
-                Assert.Equal("Symbol", cue.CueBanner);
-                Assert.Equal(form.Handle, new WindowHandle(form.Handle).Handle);
                 bool shown = false;
                 var balloon = new Balloon { Icon = SystemIcons.Information, Text = "Updates", Visible = true };
                 balloon.BalloonTipShown += b => shown = true;

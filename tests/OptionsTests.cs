@@ -176,7 +176,6 @@ namespace FENRATRA.Tests
         [Fact]
         public void AChainReadAgainHasTheSameExpiration()
         {
-            Assert.Equal(new StockOptionChain { DaysToExpire = 18 }.Expiration, new StockOptionChain { DaysToExpire = 18 }.Expiration);
             Assert.Equal(DateTime.Today.AddDays(18), new StockOptionChain { DaysToExpire = 18 }.Expiration);
         }
 

@@ -21,6 +21,11 @@ namespace FENRATRA.Tests
         static readonly string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DalraRio.exe");
         const string DataPath = "/usr/share/QualaLin Software/QualaLin 4";
 
+        static SplashTests()
+        {
+            Directory.CreateDirectory(DataPath);
+        }
+
         static object Call(string name, params object[] args)
         {
             return program.GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Invoke(null, args);
