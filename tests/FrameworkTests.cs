@@ -106,6 +106,10 @@ namespace FENRATRA.Tests
                 Assert.Equal(2, set.Values.Count);
                 Assert.All(set.Values, i => Assert.IsType<Setting>(i));
                 Assert.Equal(new[] { "b", "a" }, set.Values.Select(i => i.Name));
+                Assert.Equal(2u, set.Count);
+                db.Execute("INSERT INTO settings (settingName, settingValue) VALUES ('d', '4')");
+                set.Reload();
+                Assert.Equal(3u, set.Count);
             }
         }
 
@@ -198,8 +202,8 @@ namespace FENRATRA.Tests
         [Fact]
         public void NoToAllKeepsExistingFilesAndStillDownloadsNewOnes()
         {
-            string root, dir = Helpers.TempDir();
-            File.WriteAllText(Path.Combine(dir, "a.bin"), "old a");
+            string root, dir = Helpers.TempDir(), asked = null;
+            File.WriteAllText(Path.Combine(dir, "b.bin"), "old b");
             File.WriteAllText(Path.Combine(dir, "c.bin"), "old c");
             using (var server = Helpers.Serve(files, out root))
             {
@@ -208,13 +212,15 @@ namespace FENRATRA.Tests
                     dl.Downloads.Add(root + name, Path.Combine(dir, name));
                 Helpers.OnDialog(f =>
                 {
+                    asked = Helpers.Find<CheckBox>(f, c => true).Text;
                     Helpers.Find<CheckBox>(f, c => true).Checked = true;
                     Helpers.Click(f, "No");
                 });
                 Assert.True(dl.Download());
-                Assert.Equal("old a", File.ReadAllText(Path.Combine(dir, "a.bin")));
+                Assert.Equal("Do this for all current items (2 found)", asked);
+                Assert.Equal("old b", File.ReadAllText(Path.Combine(dir, "b.bin")));
                 Assert.Equal("old c", File.ReadAllText(Path.Combine(dir, "c.bin")));
-                Assert.Equal(files["b.bin"], File.ReadAllBytes(Path.Combine(dir, "b.bin")));
+                Assert.Equal(files["a.bin"], File.ReadAllBytes(Path.Combine(dir, "a.bin")));
             }
         }
     }
@@ -279,6 +285,24 @@ namespace FENRATRA.Tests
         }
 
         [Fact]
+        public void UnixTimeCountsFromUtcOutsideUtc()
+        {
+            // A zone of its own needs a domain of its own: the zone is read once per domain.
+            Environment.SetEnvironmentVariable("TZ", "Europe/Amsterdam");
+            AppDomain domain = AppDomain.CreateDomain("zone", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("off", Unix.Now - DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
+                Assert.InRange((long)domain.GetData("off"), -1, 1);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Environment.SetEnvironmentVariable("TZ", null);
+            }
+        }
+
+        [Fact]
         public void InvertKeepsColoursVisible()
         {
             foreach (Color c in new[] { Color.Red, Color.Blue, Color.FromArgb(40, 80, 120) })
@@ -325,9 +349,16 @@ namespace FENRATRA.Tests
 
                 var combo = new ExComboBox();
                 form.Controls.Add(combo);
-                var helper = new EnumHelper(typeof(PromptStandardIcon), combo);
+                new EnumHelper(typeof(PromptStandardIcon), combo);
                 Assert.Equal(9, combo.Items.Count);
-                Assert.Equal("Blue Shield", helper[PromptStandardIcon.BlueShield].Display);
+                combo.SelectedValue = PromptStandardIcon.BlueShield;
+                Assert.Equal(PromptStandardIcon.BlueShield, combo.SelectedValue);
+                Assert.Equal("Blue Shield", combo.Text);
+
+                var bar = new ExProgressBar { AutoHide = true };
+                form.Controls.Add(bar);
+                bar.Value = 100;
+                Assert.False(bar.Visible);
                 bool shown = false;
                 var balloon = new Balloon { Icon = SystemIcons.Information, Text = "Updates", Visible = true };
                 balloon.BalloonTipShown += b => shown = true;

@@ -839,6 +839,7 @@ namespace FENRATRA.Items
             Clear();
 
             count = 0;
+            countSqlChanged = true;
             itemsLoaded = 0;
 
             loaded = false;
@@ -1001,7 +1002,7 @@ namespace FENRATRA.Items
         virtual protected void LoadItems()
         {
             Reset();
-            // A canceled load leaves its flag and its queued rows behind.
+            // Clears a canceled load's flag and its queued rows.
             canceled = false;
             lock (queueLock)
                 queue.Clear();

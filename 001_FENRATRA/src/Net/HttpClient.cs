@@ -365,10 +365,8 @@ namespace FENRATRA.Net {
                                 // constructor text; the name shown comes from downloads[0] even
                                 // when that entry does not exist yet.
                                 if (i != 0)
-                                {
                                     prompt.Instruction = "Do you want to overwrite " + downloads[i].Destination.Name + "?";
-                                    prompt.CheckboxText = "Do this for all current items (" + (--extistingFiles) + " found)";
-                                }
+                                prompt.CheckboxText = "Do this for all current items (" + (extistingFiles--) + " found)";
 
                                 result = prompt.Show();
 

@@ -78,7 +78,7 @@ namespace FENRATRA.UX {
         /// <summary>
         /// Enumeration yields the EnumValue entries, the same items the indexer returns.
         /// </summary>
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { for (int i = 0; i < vals.Count; i++) yield return vals[i].Value; }
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { for (int i = 0; i < vals.Count; i++) yield return vals[i]; }
     }
 
     public class EnumValue {

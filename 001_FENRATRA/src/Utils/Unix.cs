@@ -6,7 +6,7 @@ namespace FENRATRA.Utils {
         /// The offset is read once at load time, so a later daylight-saving change is not picked
         /// up.
         /// </summary>
-        static TimeSpan offset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.UtcNow);
+        static TimeSpan offset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
 
         static DateTime epoch = new DateTime(1970, 1, 1);
         public static DateTime Epoch { get { return epoch; } }

@@ -94,6 +94,7 @@ namespace FENRATRA.UX.Controls {
 				}
 			} else {
 				base.Value = value;
+				if (this.autoHide) this.Visible = value != base.Maximum;
 			}
 		}
 
