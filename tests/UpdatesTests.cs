@@ -81,6 +81,15 @@ namespace FENRATRA.Tests
                 updater.StopListener();
                 Assert.False(updater.Listening);
                 Assert.Equal(5, available[0].Version.Revision);
+
+                // Started again with the default hour between checks: it reports, and stops at once.
+                seen.Reset();
+                updater.Frequency = 3600000;
+                updater.StartListener();
+                Assert.True(seen.WaitOne(5000));
+                var stopping = System.Diagnostics.Stopwatch.StartNew();
+                updater.StopListener();
+                Assert.InRange(stopping.ElapsedMilliseconds, 0, 5000);
             }
         }
 
@@ -114,6 +123,35 @@ namespace FENRATRA.Tests
             updater.ApplyUpdates(ReadXml(), null);
             Assert.Equal(backup + " " + install, Helpers.WaitForText(started));
             Assert.True(updater.ManifestExists);
+        }
+
+        [Fact]
+        public void ApplyStartsANewUpdaterFromTheBackupFolder()
+        {
+            Updater updater = Prepare();
+            foreach (string dll in new[] { "FENRATRA.Framework.dll", "FENRATRA.Updates.dll", "System.Windows.API.dll" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dll), Path.Combine(install, dll));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updater.exe"), Path.Combine(backup, "updater.exe.upg"));
+            File.WriteAllText(Path.Combine(backup, "a.txt.upg"), "new a");
+            var update = new Update(new Version(1, 0, 0, 5), new ChangeCollection(), DateTime.Now, UpdateType.Normal, "new updater");
+            update.Changes.Add(new FileChange("a.txt", FileChangeAction.Add, false, false, false));
+            updater.ParentWindow = (IntPtr)1;
+            updater.ApplyUpdates(new UpdateCollection { update }, null);
+            try
+            {
+                Assert.Equal("new a", Helpers.WaitForText(Path.Combine(install, "a.txt")));
+            }
+            finally
+            {
+                // The started updater waits on its report; it is the one whose arguments name the backup folder.
+                foreach (string proc in Directory.GetDirectories("/proc"))
+                    try
+                    {
+                        if (File.ReadAllText(Path.Combine(proc, "cmdline")).Contains(backup))
+                            System.Diagnostics.Process.GetProcessById(int.Parse(Path.GetFileName(proc))).Kill();
+                    }
+                    catch (Exception) { }
+            }
         }
 
         [Fact]
@@ -192,12 +230,13 @@ namespace FENRATRA.Tests
         [Fact]
         public void UpdaterRollsBackWhenAChangeFails()
         {
+            // a.txt is added, then b.txt's update fails (its .upg is missing): both are undone.
             Prepare();
-            File.WriteAllText(Path.Combine(backup, "b.txt.upg"), "new b");
+            File.WriteAllText(Path.Combine(backup, "a.txt.upg"), "new a");
             File.WriteAllText(Path.Combine(install, "b.txt"), "old b");
             var update = new Update(new Version(1, 0, 0, 5), new ChangeCollection(), DateTime.Now, UpdateType.Normal, "broken");
+            update.Changes.Add(new FileChange("a.txt", FileChangeAction.Add, false, false, false));
             update.Changes.Add(new FileChange("b.txt", FileChangeAction.Update, false, false, false));
-            update.Changes.Add(new ExecChange(Path.Combine(install, "missing-program"), ""));
             Updater.WriteManifest(new UpdateCollection { update }, (AdapterCollection)null);
 
             string said = null;
@@ -207,6 +246,17 @@ namespace FENRATRA.Tests
             Assert.Contains("Errors occured", said);
             Assert.Contains("rolled back", said);
             Assert.Equal("old b", File.ReadAllText(Path.Combine(install, "b.txt")));
+        }
+
+        [Fact]
+        public void UpdaterFinishesAnUpdateWithoutChanges()
+        {
+            Prepare();
+            Updater.WriteManifest(new UpdateCollection { new Update(new Version(1, 0, 0, 5), new ChangeCollection(), DateTime.Now, UpdateType.Normal, "empty") }, (AdapterCollection)null);
+            string said = null;
+            Helpers.OnDialog("OK", f => { said = Helpers.Text(f); Helpers.Click(f, "OK"); });
+            new UpdateRunner().Run(new FileInfo(Path.Combine(backup, "updates.manifest")));
+            Assert.Contains("Updates installed successfully.", said);
         }
     }
 }

@@ -155,7 +155,7 @@ namespace FENRATRA.Updates
             inRollback = true;
             if (RegSvr) RunRegSvr(true);
             if (RegAsm) RunRegAsm(true);
-            if (moved)
+            if (backup != null && backup.BackedUp)
                 backup.Restore(true, true);
 
             if (RegSvr)

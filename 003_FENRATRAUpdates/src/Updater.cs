@@ -444,6 +444,7 @@ namespace FENRATRA.Updates {
 		/// </summary>
 		public void StartListener() {
 			if (Listening) { throw new InvalidOperationException("Listener already started."); }
+			listen = true;
 			listenerThread = new Thread(new ThreadStart(listener));
 			listenerThread.IsBackground = true;
 			listenerThread.Start();
@@ -749,6 +750,7 @@ namespace FENRATRA.Updates {
 					// The other required things to fire off the updater
 					UpdaterRequire("FENRATRA.Framework.dll");
 					UpdaterRequire("FENRATRA.Updates.dll");
+					UpdaterRequire("System.Windows.API.dll");
 
 					process.StartInfo.FileName = Path.Combine(BackupDirectory.FullName, "updater.exe");
 					process.StartInfo.WorkingDirectory = BackupDirectory.FullName;
@@ -796,6 +798,7 @@ namespace FENRATRA.Updates {
 			// stop the listener and wait for it to die
 			this.listen = false;
 			if (listenerThread != null) {
+				listenerThread.Interrupt();
 				listenerThread.Join();
 			}
 		}

@@ -179,7 +179,7 @@ namespace FENRATRA.Updates
 
             progress.Tick += delegate(object sender, ProgressDialog.TickEventArgs e)
             {
-                if (this.max > 0 && e.Marquee)
+                if ((this.max > 0 || !thread.IsAlive) && e.Marquee)
                     e.Marquee = false;
                 e.Done = this.done;
                 e.Total = max;
