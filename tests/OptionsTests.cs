@@ -71,7 +71,10 @@ namespace FENRATRA.Tests
         {
             Settings settings = Settings(null, null);
             string[] row = null;
-            string highlighted = null;
+            string highlighted = null, title = null;
+            bool timeValueFollowsAsk = false;
+            StockOptionType[] shown = null, switched = null;
+            long switching = 0;
             Helpers.OnDialog("Retry", failed =>
             {
                 Helpers.OnDialog("OK", login =>
@@ -90,6 +93,22 @@ namespace FENRATRA.Tests
                             timer.Stop();
                             row = list.Items.Cast<ListViewItem>().First().SubItems.Cast<ListViewItem.ListViewSubItem>().Select(i => i.Text).ToArray();
                             highlighted = list.Items.Cast<ListViewItem>().Where(i => i.SubItems[5].Font.Bold).Select(i => i.SubItems[5].Text).FirstOrDefault();
+                            title = window.Text;
+                            // Out of the money, a call's time value is its whole ask.
+                            timeValueFollowsAsk = list.Items.Cast<ListViewItem>().Where(i => float.Parse(i.SubItems[5].Text) > 55).All(i => i.SubItems[7].Text == i.SubItems[2].Text);
+
+                            // Puts at once; then a click on Puts that lands while Calls is still loading.
+                            Func<StockOptionType[]> types = () => list.Items.Cast<ListViewItem>().Select(i => ((StockOptionQuote)i.Tag).Option.Type).Distinct().ToArray();
+                            var watch = Stopwatch.StartNew();
+                            Helpers.Find<RadioButton>(window, r => r.Name == "inPuts").Checked = true;
+                            switching = watch.ElapsedMilliseconds;
+                            shown = types();
+                            var second = new Timer { Interval = 1 };
+                            second.Tick += (s2, e2) => { second.Stop(); Helpers.Find<RadioButton>(window, r => r.Name == "inPuts").Checked = true; };
+                            second.Start();
+                            Helpers.Find<RadioButton>(window, r => r.Name == "inCalls").Checked = true;
+                            for (int i = 0; i < 10; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                            switched = types();
                             window.Close();
                         };
                         timer.Start();
@@ -106,6 +125,11 @@ namespace FENRATRA.Tests
             Assert.Equal("40", row[5]);
             Assert.InRange(double.Parse(row[6]), 11.9, 12.7);
             Assert.Equal("52.5", highlighted);
+            Assert.StartsWith("XYZ - Open: 51.10", title);
+            Assert.True(timeValueFollowsAsk);
+            Assert.InRange(switching, 0, 5000);
+            Assert.Equal(new[] { StockOptionType.Put }, shown);
+            Assert.Equal(new[] { StockOptionType.Put }, switched);
         }
 
         [Fact]
@@ -129,16 +153,24 @@ namespace FENRATRA.Tests
                 chain.Calls.Add(option);
                 float theo = Math.Max(52.3f - strike, 0) + 2f;
                 quotes.Add(new StockOptionQuote(option) { Bid = theo - 0.1f, Ask = theo + 0.1f, TheoVal = theo, Intrinsic = Math.Max(52.3f - strike, 0) });
+                var put = new StockOption("XYZ" + strike + "P", strike, StockOptionType.Put);
+                chain.Puts.Add(put);
+                theo = Math.Max(strike - 52.3f, 0) + 2f;
+                quotes.Add(new StockOptionQuote(put) { Bid = theo - 0.1f, Ask = theo + 0.1f, TheoVal = theo, Intrinsic = Math.Max(strike - 52.3f, 0) });
             }
-            string[] cells = null;
+            string[] cells = null, putRows = null;
             Helpers.OnDialog("Show PT Chart", f =>
             {
-                cells = Helpers.Find<ListView>(f, l => l.Items.Count > 0).Items.Cast<ListViewItem>().SelectMany(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>()).Select(i => i.Text).ToArray();
+                var list = Helpers.Find<ListView>(f, l => l.Items.Count > 0);
+                cells = list.Items.Cast<ListViewItem>().SelectMany(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>()).Select(i => i.Text).ToArray();
+                Helpers.Find<RadioButton>(f, r => r.Name == "inPuts").Checked = true;
+                putRows = list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
                 f.Close();
             });
             new BC4Helper().ShowTheorheticalCalculator(IntPtr.Zero, stock, chain, quotes, StockOptionType.Call);
             Assert.Contains(cells, c => c.EndsWith("%"));
             Assert.Contains(cells, c => c.StartsWith("-$"));
+            Assert.Equal(5, putRows.Length);
         }
 
         [Fact]
@@ -146,22 +178,46 @@ namespace FENRATRA.Tests
         {
             Settings settings = Settings("demo", "wrong");
             string chain = null;
+            bool sameGraph = false;
+            // Cancel in the login dialog goes back to the failed-login prompt.
             Helpers.OnDialog("Retry", failed =>
             {
-                Helpers.OnDialog("OK", login =>
+                Helpers.OnDialog("OK", cancelled =>
                 {
-                    Helpers.Find<TextBox>(login, t => t.UseSystemPasswordChar).Text = "secret";
-                    Helpers.OnDialog("Refresh", window =>
+                    Helpers.OnDialog("Retry", again =>
                     {
-                        chain = Helpers.Find<ComboBox>(window, c => true).SelectedItem as string;
-                        window.Close();
+                        Helpers.OnDialog("OK", login =>
+                        {
+                            Helpers.Find<TextBox>(login, t => t.UseSystemPasswordChar).Text = "secret";
+                            Helpers.OnDialog("Refresh", window =>
+                            {
+                                chain = Helpers.Find<ComboBox>(window, c => true).SelectedItem as string;
+                                var graph = Helpers.Find<PictureBox>(window, p => true);
+                                // The price axis, drawn from the prices and strikes, not from the live quotes.
+                                Func<byte[]> axis = () =>
+                                {
+                                    var bitmap = new System.Drawing.Bitmap(graph.Width, graph.Height);
+                                    graph.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, graph.Width, graph.Height));
+                                    var png = new MemoryStream();
+                                    bitmap.Clone(new System.Drawing.Rectangle(0, (int)(graph.Height * 0.8), graph.Width, 14), bitmap.PixelFormat).Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                                    return png.ToArray();
+                                };
+                                byte[] before = axis();
+                                Helpers.Click(window, "Refresh");
+                                sameGraph = before.SequenceEqual(axis());
+                                window.Close();
+                            });
+                            Helpers.Click(login, "OK");
+                        });
+                        Helpers.Click(again, "Retry");
                     });
-                    Helpers.Click(login, "OK");
+                    Helpers.Click(cancelled, "Cancel");
                 });
                 Helpers.Click(failed, "Retry");
             });
             ((IBCHelper)new BC4Helper()).ShowPriceDistributionVersusOptionPrices(IntPtr.Zero, "XYZ", 200, Prices(200), settings);
             Assert.Equal(DateTime.Today.AddDays(18).ToString(), chain);
+            Assert.True(sameGraph);
         }
 
         [Fact]

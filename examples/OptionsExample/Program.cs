@@ -53,6 +53,10 @@ static class Program
                     chain.Calls.Add(option);
                     float theo = Math.Max(52.3f - strike, 0) + 2.2f * (float)Math.Exp(-Math.Abs(52.3 - strike) / 6);
                     quotes.Add(new StockOptionQuote(option) { Bid = theo - 0.1f, Ask = theo + 0.1f, TheoVal = theo, Intrinsic = Math.Max(52.3f - strike, 0) });
+                    var put = new StockOption("XYZ" + strike + "P", strike, StockOptionType.Put);
+                    chain.Puts.Add(put);
+                    theo = Math.Max(strike - 52.3f, 0) + 2.2f * (float)Math.Exp(-Math.Abs(52.3 - strike) / 6);
+                    quotes.Add(new StockOptionQuote(put) { Bid = theo - 0.1f, Ask = theo + 0.1f, TheoVal = theo, Intrinsic = Math.Max(strike - 52.3f, 0) });
                 }
                 helper.ShowTheorheticalCalculator(IntPtr.Zero, stock, chain, quotes, StockOptionType.Call);
                 break;

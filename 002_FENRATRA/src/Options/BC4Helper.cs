@@ -113,12 +113,12 @@ namespace FENRATRA.Options {
                 try
                 {
                     // The loop retries login with the credentials the login dialog saved until it
-                    // succeeds, or the user declines Retry or cancels the dialog.
+                    // succeeds or the user declines Retry; a cancelled dialog leads back to Retry.
                     while (!tosProvider.Login(userSettings["optionsUser"] as String, userSettings["optionsPassword"] as String))
                     {
                         if (UX.Prompt.Show("Login to Think Or Swim failed.", "Think Or Swim Login", UX.PromptStandardButtons.Cancel | UX.PromptStandardButtons.Retry, UX.PromptStandardIcon.Error, owner, UX.PromptDefaultStandardButton.Default, "Please check your username and password and try again.").StandardButton != UX.PromptStandardButton.Retry) return;
                         frmOptionsLogin optionsLogin = new frmOptionsLogin();
-                        if (optionsLogin.ShowDialog(owner, userSettings) != DialogResult.OK) return;
+                        optionsLogin.ShowDialog(owner, userSettings);
                     }
                 }
                 catch (CommunicationException ex)

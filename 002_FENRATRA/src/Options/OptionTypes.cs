@@ -22,9 +22,7 @@ namespace FENRATRA.Options
         PercentGainProfitLoss,
         Value,
         Profit,
-        ProfitPercent,
-        ProfitLoss,
-        PercentGain
+        ProfitPercent
     }
 
     /// <summary>

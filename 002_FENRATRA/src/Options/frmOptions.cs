@@ -146,6 +146,7 @@ namespace FENRATRA.Options
 				while (pause && ticker.Elapsed.TotalSeconds < 10)
 					Application.DoEvents();
 			}
+			StockOptionType shown = type;
 			pause         = true;
 			lastHighlighted = -1;
 			selected        = tabs.SelectedIndex;
@@ -157,9 +158,9 @@ namespace FENRATRA.Options
 				Application.DoEvents();
 				StockOptionQuotes quotes = provider.GetQuotes(chains[selected], false, type);
 				int               i      = -1;
-				ListViewItem[]    items  = new ListViewItem[quotes[type].Values.Count];
+				ListViewItem[]    items  = new ListViewItem[quotes[shown].Values.Count];
 
-				foreach (StockOptionQuote quote in quotes[type].Values)
+				foreach (StockOptionQuote quote in quotes[shown].Values)
 				{
 					Application.DoEvents();
 					UpdateRow(items[++i] = new ListViewItem(), quote);
@@ -168,11 +169,11 @@ namespace FENRATRA.Options
 				list.Items.AddRange(items);
 
 				Stock s = provider.GetStock(stock);
-				// Empty marks a missing figure. The prices are copied only when a last price came
-				// back.
-				if (s != null && s.Last != s.Empty)
+				// Empty marks a figure the answer left out: Fill keeps the one known before.
+				if (s != null)
 				{
 					Application.DoEvents();
+					stock.Fill(s);
 					stock.Last = s.Last;
 					stock.Open = s.Open;
 					stock.Low  = s.Low;
@@ -198,6 +199,9 @@ namespace FENRATRA.Options
 				UseWaitCursor = false;
 				pause         = false;
 			}
+			// Calls or Puts chosen while the list filled are shown now.
+			if (shown != type)
+				ShowChain();
 		}
 
 		private void ProviderError(CommunicationException cex)
@@ -286,8 +290,9 @@ namespace FENRATRA.Options
 					if (quotes.Count > 0)
 						Update(quotes);
 					Stock s = provider.GetStock(stock);
-					if (s != null && s.Last != s.Empty)
+					if (s != null)
 					{
+						stock.Fill(s);
 						stock.Last = s.Last;
 						stock.High = s.High;
 						stock.Low  = s.Low;
@@ -465,7 +470,10 @@ namespace FENRATRA.Options
 
 			pause = true;
 			if (list.Items.ContainsKey(quote.Symbol))
+			{
+				((StockOptionQuote)list.Items[quote.Symbol].Tag).Fill(quote);
 				UpdateRow(list.Items[quote.Symbol], quote);
+			}
 			pause = false;
 		}
 
@@ -605,34 +613,26 @@ namespace FENRATRA.Options
 
 		private void inPuts_CheckedChanged(object sender, EventArgs e)
 		{
-			if (pause)
-				return;
-
-			pause = true;
 			// Both radio buttons raise CheckedChanged on a switch. Only the one being checked
-			// reloads the list.
+			// reloads the list; while the list is filling, ShowChain reloads it when done.
 			if (inPuts.Checked)
 			{
 				list.Items.Clear();
 				type = StockOptionType.Put;
-				Invoke(new MethodInvoker(ShowChain));
+				if (!pause)
+					Invoke(new MethodInvoker(ShowChain));
 			}
-			pause = false;
 		}
 
 		private void inCalls_CheckedChanged(object sender, EventArgs e)
 		{
-			if (pause)
-				return;
-
-			pause = true;
 			if (inCalls.Checked)
 			{
 				list.Items.Clear();
 				type = StockOptionType.Call;
-				Invoke(new MethodInvoker(ShowChain));
+				if (!pause)
+					Invoke(new MethodInvoker(ShowChain));
 			}
-			pause = false;
 		}
 
 		private void btnTheoRetCalc_Click(object sender, EventArgs e)

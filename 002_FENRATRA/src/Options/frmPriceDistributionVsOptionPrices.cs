@@ -69,6 +69,7 @@ namespace FENRATRA.Options
 				double greatestPrice, smallestPrice;
 				double minStrike = Double.MaxValue, maxStrike = Double.MinValue;
 				greatestPrice = smallestPrice = 0;
+				_bestCorrelation = 0;
 				this.exListViewResults.SuspendLayout();
 				this.exListViewResults.Items.Clear();
 				// Windows start between maxDays and minDays before the last price. With 250 prices
