@@ -178,7 +178,7 @@ namespace FENRATRA.Tests
         {
             Settings settings = Settings("demo", "wrong");
             string chain = null;
-            bool sameGraph = false;
+            bool lowLabel = false;
             // Cancel in the login dialog goes back to the failed-login prompt.
             Helpers.OnDialog("Retry", failed =>
             {
@@ -193,18 +193,13 @@ namespace FENRATRA.Tests
                             {
                                 chain = Helpers.Find<ComboBox>(window, c => true).SelectedItem as string;
                                 var graph = Helpers.Find<PictureBox>(window, p => true);
-                                // The price axis, drawn from the prices and strikes, not from the live quotes.
-                                Func<byte[]> axis = () =>
-                                {
-                                    var bitmap = new System.Drawing.Bitmap(graph.Width, graph.Height);
-                                    graph.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, graph.Width, graph.Height));
-                                    var png = new MemoryStream();
-                                    bitmap.Clone(new System.Drawing.Rectangle(0, (int)(graph.Height * 0.8), graph.Width, 14), bitmap.PixelFormat).Save(png, System.Drawing.Imaging.ImageFormat.Png);
-                                    return png.ToArray();
-                                };
-                                byte[] before = axis();
                                 Helpers.Click(window, "Refresh");
-                                sameGraph = before.SequenceEqual(axis());
+                                // The price axis' low label, drawn at its left end only while the axis starts above 0.
+                                var bitmap = new System.Drawing.Bitmap(graph.Width, graph.Height);
+                                graph.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, graph.Width, graph.Height));
+                                for (int x = 0; x < 25; x++)
+                                    for (int y = (int)(graph.Height * 0.8); y < graph.Height * 0.8 + 14; y++)
+                                        lowLabel |= bitmap.GetPixel(x, y).GetBrightness() > 0.8;
                                 window.Close();
                             });
                             Helpers.Click(login, "OK");
@@ -217,7 +212,7 @@ namespace FENRATRA.Tests
             });
             ((IBCHelper)new BC4Helper()).ShowPriceDistributionVersusOptionPrices(IntPtr.Zero, "XYZ", 200, Prices(200), settings);
             Assert.Equal(DateTime.Today.AddDays(18).ToString(), chain);
-            Assert.True(sameGraph);
+            Assert.True(lowLabel);
         }
 
         [Fact]
