@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -39,13 +38,11 @@ namespace FENRATRA.Tests
         static byte[] Zlib(string text)
         {
             var ms = new MemoryStream();
-            ms.WriteByte(0x78); ms.WriteByte(0x9c);
-            using (var d = new DeflateStream(ms, CompressionMode.Compress, true))
+            using (var d = new ICSharpCode.SharpZipLib.Zip.Compression.Streams.DeflaterOutputStream(ms) { IsStreamOwner = false })
             {
                 byte[] b = Encoding.ASCII.GetBytes(text);
                 d.Write(b, 0, b.Length);
             }
-            ms.Write(new byte[4], 0, 4);
             return ms.ToArray();
         }
 
@@ -193,7 +190,9 @@ namespace FENRATRA.Tests
         public void ACorruptDatabaseIsDiscardedAndReported()
         {
             string prog = FullProgramFolder(), zlib = Path.Combine(DataPath, "maindemo.zlib");
-            File.WriteAllBytes(zlib, new byte[] { 0x78, 0x9c, 1, 2, 3, 4, 5, 6, 7, 8, 9 });
+            // A download cut off part-way.
+            byte[] whole = Zlib(string.Join(" ", Enumerable.Range(0, 20000).Select(i => i * 7919 % 10007)));
+            File.WriteAllBytes(zlib, whole.Take(whole.Length * 6 / 10).ToArray());
             File.Delete(Path.Combine(DataPath, "maindemo.mdb"));
             using (Process p = Start(prog))
             {

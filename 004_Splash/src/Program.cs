@@ -604,6 +604,9 @@ namespace Splash
 				if (Prompt.Show("CD not found", "QualaLin", PromptStandardButtons.Retry | PromptStandardButtons.Cancel, PromptStandardIcon.Blue, IntPtr.Zero, 0, "The QualaLin installation CD could not be located. Please insert the disc and try again.").StandardButton == PromptStandardButton.Cancel)
 					Close(0);
 
+			// Each copy counts from zero.
+			lock (copyStatusLock)
+				copyTotal = copyDone = 0;
 			var progressDialog = new ProgressDialog("QualaLin", instruction);
 			progressDialog.Tick += (sender, e) =>
 			                       	{
