@@ -230,7 +230,7 @@ namespace FENRATRA.Tests
         [Fact]
         public void UpdaterRollsBackWhenAChangeFails()
         {
-            // a.txt is added, then b.txt's update fails (its .upg is missing): both are undone.
+            // a.txt is added, then b.txt's update fails (its .upg is missing): b.txt is restored.
             Prepare();
             File.WriteAllText(Path.Combine(backup, "a.txt.upg"), "new a");
             File.WriteAllText(Path.Combine(install, "b.txt"), "old b");
