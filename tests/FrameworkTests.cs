@@ -27,6 +27,28 @@ namespace FENRATRA.Tests
         }
     }
 
+    public class DataTests
+    {
+        [Fact]
+        public void ADisposedTransactionIsRolledBack()
+        {
+            using (var db = Helpers.Database("settings.sql"))
+            {
+                using (var trans = db.GetTransaction())
+                    db.Execute("INSERT INTO settings (settingName) VALUES ('x')", trans);
+                Assert.Equal(0L, db.ExecuteScalar("SELECT COUNT(*) FROM settings"));
+            }
+        }
+
+        [Fact]
+        public void AccessTakesTheLimitAsTopOfTheOuterSelect()
+        {
+            // OleDb does not run here, so the adapter is made without its connection.
+            var access = (FENRATRA.Data.Adapters.AccessAdapter)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(FENRATRA.Data.Adapters.AccessAdapter));
+            Assert.Equal("SELECT TOP 5 * FROM t WHERE id IN (SELECT id FROM u) ", access.TranslateCommand("select * FROM t WHERE id IN (SELECT id FROM u) limit 5"));
+        }
+    }
+
     public class PromptTests
     {
         [Fact]
@@ -68,6 +90,24 @@ namespace FENRATRA.Tests
             PromptResult result = progress.Show();
             Assert.True(progress.AutoClosed);
             Assert.Equal(5u, done);
+
+            // Shown again, it closes by itself again (else the guard closes it after five seconds).
+            done = 0;
+            bool guarded = false;
+            var guard = new Timer { Interval = 5000 };
+            guard.Tick += (s, e) => { guard.Stop(); guarded = true; Application.OpenForms[Application.OpenForms.Count - 1].Close(); };
+            guard.Start();
+            progress.Show();
+            guard.Stop();
+            Assert.False(guarded);
+
+            using (var form = new frmProgressDialog { Content = "Copying files", Instruction = "Please wait" })
+            {
+                form.Show();
+                Application.DoEvents();
+                Assert.Contains("Copying files", Helpers.Text(form));
+                Assert.Contains("Please wait", Helpers.Text(form));
+            }
         }
     }
 }
@@ -123,6 +163,35 @@ namespace FENRATRA.Tests
                 crit.Add("b|", "y");
                 crit.Add("c&", "z");
                 Assert.Equal("(a='x' OR b='y' AND c='z')", crit.Where);
+
+                // A change handler sees the criteria as they are after a removal.
+                var seen = new List<string>();
+                crit.ItemCriteriaChanged += (s, e) => seen.Add(crit.Where);
+                crit.RemoveAt(2);
+                crit.Remove(crit[1]);
+                Assert.Equal(new[] { "(a='x' OR b='y')", "(a='x')" }, seen);
+            }
+        }
+
+        [Fact]
+        public void TypesSortsAndFieldsFollowTheirNames()
+        {
+            Assert.Contains(new ItemSort("settingName", ItemSortDirection.ASC), new HashSet<ItemSort> { new ItemSort("settingName", ItemSortDirection.ASC) });
+            Assert.Equal(typeof(Setting), ItemType.GetIType("Settings").RefType);
+            Assert.Equal("Settings", ItemType.GetTableFromFieldname("SettingName"));
+            ItemType none = null;
+            Assert.True(none == null);
+            Assert.True(ItemType.GetIType("settings") != null);
+
+            using (var db = Filled())
+            {
+                var discovered = new List<string>();
+                ItemType.GetIType("settings").ItemFieldDiscovered += (s, e) => discovered.Add(e.Field.Name);
+                var reader = db.Query("SELECT settingName FROM settings");
+                reader.Read();
+                new ItemInfo(reader, ItemType.GetIType("settings"), true);
+                db.Free(reader);
+                Assert.Equal(new[] { "settingName" }, discovered);
             }
         }
 
@@ -163,6 +232,9 @@ namespace FENRATRA.Tests
                 set.BeginLoad();
                 Assert.True(set.Loading);
                 set.Cancel();
+                var end = new System.Threading.Thread(set.EndLoad) { IsBackground = true };
+                end.Start();
+                Assert.True(end.Join(5000));
                 System.Threading.Thread.Sleep(300);
                 var load = new System.Threading.Thread(set.Load);
                 load.Start();
@@ -196,6 +268,14 @@ namespace FENRATRA.Tests
                 Assert.Equal("the tag", tag);
                 Assert.Equal(files["a.bin"], File.ReadAllBytes(Path.Combine(dir, "a.bin")));
                 Assert.Equal(files["b.bin"], File.ReadAllBytes(Path.Combine(dir, "b.bin")));
+
+                // The same downloader downloads again.
+                dl.Downloads = new DownloadCollection();
+                dl.Downloads.Add(root + "c.bin", Path.Combine(dir, "c.bin"));
+                var again = new System.Threading.Thread(() => dl.Download()) { IsBackground = true };
+                again.Start();
+                Assert.True(again.Join(10000));
+                Assert.Equal(files["c.bin"], File.ReadAllBytes(Path.Combine(dir, "c.bin")));
             }
         }
 
@@ -240,6 +320,8 @@ namespace FENRATRA.Tests
             backup.Restore(true, true);
             Assert.Equal("original", File.ReadAllText(Path.Combine(src, "data.mdb")));
             Assert.False(File.Exists(Path.Combine(bak, "data.mdb.bak")));
+            backup.Delete();
+            Assert.True(File.Exists(Path.Combine(src, "data.mdb")));
         }
 
         [Fact]
@@ -269,6 +351,9 @@ namespace FENRATRA.Tests
         public void MD5GivesTheLowerCaseHexDigest()
         {
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", FENRATRA.Utils.MD5.Encrypt("abc"));
+            var digests = new System.Collections.Concurrent.ConcurrentBag<string>();
+            System.Threading.Tasks.Parallel.For(0, 4, i => { for (int j = 0; j < 200; j++) digests.Add(FENRATRA.Utils.MD5.Encrypt(new byte[20000])); });
+            Assert.Single(digests.Distinct());
         }
 
         [Fact]
@@ -294,6 +379,11 @@ namespace FENRATRA.Tests
             {
                 domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("off", Unix.Now - DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
                 Assert.InRange((long)domain.GetData("off"), -1, 1);
+                // Winter and summer each take their own offset, whatever the season now.
+                domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("seasons", new[] { new DateTime(2020, 1, 1, 12, 0, 0).GetTimeT(), new DateTime(2020, 7, 1, 12, 0, 0).GetTimeT() }));
+                Assert.Equal(new[] { 1577876400L, 1593597600L }, (long[])domain.GetData("seasons"));
+                domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("back", 1593597600L.GetDateTime()));
+                Assert.Equal(new DateTime(2020, 7, 1, 12, 0, 0), (DateTime)domain.GetData("back"));
             }
             finally
             {
@@ -322,6 +412,8 @@ namespace FENRATRA.Tests
             Assert.Equal("a", od.GetKey(1));
             Assert.Equal(2, od[1]);
             Assert.Equal("x, y", new List<string> { "x", "y" }.Implode(", "));
+            Assert.Equal(new[] { 3, 4, 5 }, new List<int> { 1, 3, 4, 5 }.Surrounding(4, 1));
+            Assert.Empty(new List<int> { 1, 2 }.Surrounding(5, 1));
             var when = new DateTime(2020, 5, 17, 10, 0, 0);
             Assert.Equal(when, when.GetTimeT().GetDateTime());
             Assert.True(Information.IsNumeric(12));
@@ -339,13 +431,21 @@ namespace FENRATRA.Tests
                 var list = new ExListView { View = View.Details };
                 form.Controls.Add(list);
                 list.Columns.Add("name", "Name");
+                list.Columns.Add("size", "Size");
                 foreach (string s in new[] { "pear", "apple", "fig" })
                     list.Items.Add(new ListViewItem(s));
+                list.Items[0].SubItems.Add("2");
+                list.Items[2].SubItems.Add("1");
                 form.Show();
+                Assert.Null(list.SortedBy);
                 list.SortBy("name");
                 Assert.Equal(new[] { "apple", "fig", "pear" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
                 list.SortBy("name");
                 Assert.Equal(new[] { "pear", "fig", "apple" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                // A row without the column's subitem sorts as empty, after the others.
+                list.SortBy("size");
+                Assert.Equal(new[] { "fig", "pear", "apple" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.Equal("size", list.SortedBy);
 
                 var combo = new ExComboBox();
                 form.Controls.Add(combo);

@@ -131,8 +131,8 @@ namespace FENRATRA
         public const int LVM_SETSELECTEDCOLUMN = LVM_FIRST + 140;
         public const int LVM_SETEXTENDEDLISTVIEWSTYLE = LVM_FIRST + 54;
         public const int LVS_EX_FULLROWSELECT = 0x00000020;
-        public const int LVN_GETEMPTYMARKUP = 4009;
-        public const int LVS_EX_DOUBLEBUFFER = 0x00100000;
+        public const int LVN_GETEMPTYMARKUP = LVN_FIRST - 87;
+        public const int LVS_EX_DOUBLEBUFFER = 0x00010000;
 
         /// <summary>
         /// TVM_SETEXTENDEDSTYLE is 0x112C. TVS_EX values are sent through that message (wParam
@@ -247,7 +247,7 @@ namespace FENRATRA
         /// Opens an existing local process object.
         /// </summary>
         [DllImport("kernel32.dll",CharSet=CharSet.Auto)]
-        public extern static IntPtr OpenProcess(ProcessAccess dwDesiredAccess,bool bInheritHandle,long dwProcessId);
+        public extern static IntPtr OpenProcess(ProcessAccess dwDesiredAccess,bool bInheritHandle,int dwProcessId);
 
         /// <summary>
         /// Values are flags, for example QueryInformation | Synchronize = 1049600.
@@ -352,7 +352,7 @@ namespace FENRATRA
             /// <param name="pwzExename">Name of executable</param>
             /// <param name="bAllUsers">Enable for all users?</param>
             /// <returns>1 or 3 for success, other for error code</returns>
-            [DllImport("wer.dll", CharSet = CharSet.Auto)]
+            [DllImport("wer.dll", CharSet = CharSet.Auto, EntryPoint = "WerAddExcludedApplication")]
             public static extern uint WerAddExlcludedApplication(string pwzExename, bool bAllUsers);
 
 
@@ -422,7 +422,7 @@ namespace FENRATRA
             {
                 if (m.Msg == WM_QUERYENDSESSION)
                 {
-                    if ((int)m.LParam == ENDSESSION_CLOSEAPP)
+                    if (m.LParam.ToInt64() == ENDSESSION_CLOSEAPP)
                     {
                         return true;
                     }

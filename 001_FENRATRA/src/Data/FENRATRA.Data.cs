@@ -332,5 +332,15 @@ namespace FENRATRA.Data
         {
             get { return _base.Connection; }
         }
+
+        /// <summary>
+        /// Disposes the wrapped transaction too, which rolls it back when it is still pending.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _base.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }

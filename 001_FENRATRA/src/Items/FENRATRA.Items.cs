@@ -85,8 +85,8 @@ namespace FENRATRA.Items
         /// </summary>
         public new void Remove(ItemCriterion criterion)
         {
-            Changed = true;
             base.Remove(criterion);
+            Changed = true;
         }
         /// <summary>
         /// Removes only the first criterion with this key, and raises the change event only if one
@@ -107,8 +107,8 @@ namespace FENRATRA.Items
         }
         public new void RemoveAt(int index)
         {
-            Changed = true;
             base.RemoveAt(index);
+            Changed = true;
         }
 
         /// <summary>

@@ -799,7 +799,7 @@ namespace FENRATRA.Items
         public void Load()
         {
             LoadItems();
-            while (!loaded || canceled)
+            while (!loaded && !canceled)
                 System.Threading.Thread.Sleep(5);
         }
 
@@ -810,7 +810,7 @@ namespace FENRATRA.Items
 
         public void EndLoad()
         {
-            while (!loaded || canceled)
+            while (!loaded && !canceled)
                 System.Threading.Thread.Sleep(5);
         }
 
@@ -1114,6 +1114,7 @@ namespace FENRATRA.Items
                 while (dr.Read() && !canceled)
                     lock (queueLock)
                         queue.Enqueue(new ItemInfo(dr, type));
+                db.Free(dr);
 
                 if (!canceled)
                     queried = true;

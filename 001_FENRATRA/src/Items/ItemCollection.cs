@@ -51,7 +51,8 @@ namespace FENRATRA.Items
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal sorts share their column, so they hash alike.
+            return column == null ? 0 : column.GetHashCode();
         }
         private string column;
         private ItemSortDirection direction;

@@ -231,10 +231,9 @@ namespace FENRATRA.Items
                     int i = -1;
                     while (++i < types.Length)
                     {
-                        // The type name is lower-cased but sname is not, so a match only happens
-                        // when the singular table name is itself all lower case; the first
-                        // exported type that matches wins.
-                        if (types[i].Name.ToLower() == sname)
+                        // Both names are lower-cased, so the case of the table name does not
+                        // matter; the first exported type that matches wins.
+                        if (types[i].Name.ToLower() == sname.ToLower())
                         {
                             refType = types[i];
                             break;
@@ -352,9 +351,8 @@ namespace FENRATRA.Items
         /// </summary>
         public static bool operator ==(ItemType type1, ItemType type2)
         {
-            // Both operands are dereferenced, so comparing with null through this operator throws;
-            // cast to object first when checking for null.
-            return type1.Table == type2.Table;
+            // Two nulls are equal and a null never equals an item type.
+            return Equals(type1, type2);
         }
 
         /// <summary>
@@ -362,7 +360,7 @@ namespace FENRATRA.Items
         /// </summary>
         public static bool operator !=(ItemType type1, ItemType type2)
         {
-            return type1.Table != type2.Table;
+            return !(type1 == type2);
         }
         #endregion
 
@@ -411,7 +409,10 @@ namespace FENRATRA.Items
             }
             // Only the runtime type of the value is kept, so value must not be null. Duplicate
             // columns are added again, not merged.
-            this.fields.Add(new ItemField(column, value.GetType(), this));
+            ItemField field = new ItemField(column, value.GetType(), this);
+            this.fields.Add(field);
+            if (ItemFieldDiscovered != null)
+                ItemFieldDiscovered(this, new ItemFieldDiscoveredEventArgs(field));
         }
         #endregion
 
@@ -510,10 +511,10 @@ namespace FENRATRA.Items
         /// <returns>The name of the table (NewsCategories)</returns>
         public static string GetTableFromFieldname(string fieldName)
         {
-            // The table prefix ends at the first upper-case letter after index 0 is examined, so
-            // index 0 itself matching returns an empty prefix; "newsCategoryID" gives "news"
-            // before pluralizing. A name without any upper-case letter returns null.
-            for (int i = 0; i < fieldName.Length; i++)
+            // The table prefix ends at the first upper-case letter after index 0, so
+            // "newsCategoryID" and "NewsCategoryID" give "news" and "News" before pluralizing. A
+            // name without any upper-case letter after the first returns null.
+            for (int i = 1; i < fieldName.Length; i++)
             {
                 if (char.IsUpper(fieldName[i]))
                 {

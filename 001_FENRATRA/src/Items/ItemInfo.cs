@@ -137,7 +137,8 @@ namespace FENRATRA.Items
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal maps hold the same number of entries.
+            return Count;
         }
 
         internal void FromDataReader(DbDataReader reader, ItemType type)

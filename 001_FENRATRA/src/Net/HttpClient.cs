@@ -255,6 +255,10 @@ namespace FENRATRA.Net {
         public bool Download(object tag)
         {
         	downloads.Tag = tag;
+        	// A downloader used before starts its jobs, threads and byte counts afresh.
+        	current = -1;
+        	startedThreads = 0;
+        	total = done = 0;
 
             if (downloads.Count == 0)
             {
@@ -762,6 +766,9 @@ namespace FENRATRA.Net {
                     retry = true;
                 }
                 catch (WebException) {
+                    retry = true;
+                }
+                catch (UnauthorizedAccessException) {
                     retry = true;
                 }
                 finally {

@@ -151,6 +151,8 @@ namespace FENRATRA.UX {
 		}
 
 		private void init() {
+			// Each Show starts open, so a dialog shown again closes by itself again.
+			closed = autoclosed = false;
 			// Subscribed here, so each Show adds another handler that sets iscanceled.
 			Canceled += ProgressDialog_Canceled;
 			td = new TaskDialog();

@@ -128,9 +128,12 @@ namespace FENRATRA.UX
             try
             {
                 // BeginInvoke runs the update on the UI thread, so Content can be set from a
-                // worker thread. It throws InvalidOperationException when the window handle does
-                // not exist yet or has been destroyed, and that update is then dropped.
-                this.BeginInvoke((MethodInvoker)contentUpdater);
+                // worker thread. Before the window handle exists the update runs at once; once
+                // the handle has been destroyed, BeginInvoke throws and the update is dropped.
+                if (!IsHandleCreated)
+                    contentUpdater();
+                else
+                    this.BeginInvoke((MethodInvoker)contentUpdater);
             }
             catch (InvalidOperationException) { }
         }
@@ -172,7 +175,10 @@ namespace FENRATRA.UX
         {
             try
             {
-                this.BeginInvoke((MethodInvoker)instructionUpdater);
+                if (!IsHandleCreated)
+                    instructionUpdater();
+                else
+                    this.BeginInvoke((MethodInvoker)instructionUpdater);
             }
             catch (InvalidOperationException) { }
         }

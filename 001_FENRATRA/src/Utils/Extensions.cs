@@ -226,6 +226,9 @@ namespace FENRATRA.Utils
             if (list != null)
             {
                 int index = list.IndexOf(center);
+                // As below, a list without center yields nothing.
+                if (index < 0)
+                    yield break;
 
                 int start = index - sides;
                 for (int i = start < 0 ? 0 : start; i < index; i++)

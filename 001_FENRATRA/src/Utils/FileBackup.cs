@@ -169,7 +169,7 @@ namespace FENRATRA.Utils
             else
             {
                 if (overwrite && file.Exists) file.Delete();
-                BackupFile.MoveTo(file.FullName);
+                File.Move(BackupFile.FullName, file.FullName);
             }
         }
 

@@ -184,6 +184,10 @@ namespace FENRATRA.Utils
             // 3725 gives "01:02:05" and 90061 gives "01:01:01:01".
             string rValue = string.Empty;
 
+            // Fractional seconds are rounded before the days, hours and minutes are taken out, so
+            // 119.5 gives "00:02:00".
+            seconds = Math.Round(seconds, 0);
+
             if (seconds >= 86400)
             {
                 int days = (int)Math.Floor(seconds / 86400);
@@ -224,9 +228,6 @@ namespace FENRATRA.Utils
             {
                 rValue += "00" + seperator;
             }
-
-            // Fractional seconds are rounded only after the hours and minutes are removed.
-            seconds = Math.Round(seconds, 0);
 
             if (seconds > 0)
             {

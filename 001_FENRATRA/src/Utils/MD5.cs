@@ -5,10 +5,11 @@ using System.IO;
 
 namespace FENRATRA.Utils {
 	/// <summary>
-	/// Hex digest helpers that share one lazily created hasher, so concurrent callers share a
-	/// single instance.
+	/// Hex digest helpers with one lazily created hasher per thread, so concurrent callers never
+	/// share an instance.
 	/// </summary>
 	public class MD5 {
+		[ThreadStatic]
 		static MD5CryptoServiceProvider hasher;
 
 		public static string Encrypt( string toMD5 ) {

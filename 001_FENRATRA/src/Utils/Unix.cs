@@ -2,12 +2,6 @@ using System;
 
 namespace FENRATRA.Utils {
     public static class Unix {
-        /// <summary>
-        /// The offset is read once at load time, so a later daylight-saving change is not picked
-        /// up.
-        /// </summary>
-        static TimeSpan offset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
-
         static DateTime epoch = new DateTime(1970, 1, 1);
         public static DateTime Epoch { get { return epoch; } }
 
@@ -30,19 +24,19 @@ namespace FENRATRA.Utils {
         }
 
         public static long GetTimeT(this DateTime time) {
-            // Treats the time as local and subtracts the offset to get UTC seconds; the Kind of
-            // the DateTime is ignored.
-            return (long)Math.Round((time.Subtract(epoch)-offset).TotalSeconds, 0);
+            // Subtracts the zone's offset on that date to get UTC seconds; a time of Kind Utc has
+            // none.
+            return (long)Math.Round((time.Subtract(epoch)-TimeZone.CurrentTimeZone.GetUtcOffset(time)).TotalSeconds, 0);
         }
 
         public static DateTime GetDateTime(this long time_t) {
-            // Returns local time by adding the same fixed offset back.
-            return epoch.AddSeconds(time_t + offset.TotalSeconds);
+            // Returns local time, with the zone's offset on that date added back.
+            return TimeZone.CurrentTimeZone.ToLocalTime(epoch.AddSeconds(time_t));
         }
 
         public static TimeSpan GetTimeSpan(this long time_t) {
-            // The offset cancels out, so the result is time_t seconds.
-            return time_t.GetDateTime().Subtract(((long)0).GetDateTime());
+            // A span has no zone: the result is time_t seconds.
+            return TimeSpan.FromSeconds(time_t);
         }
 
         public static TimeSpan GetTimeSpan(this double time_t) {
@@ -50,7 +44,7 @@ namespace FENRATRA.Utils {
         }
 
         public static DateTime GetDateTime(this double time_t) {
-            return epoch.AddSeconds(time_t + offset.TotalSeconds);
+            return TimeZone.CurrentTimeZone.ToLocalTime(epoch.AddSeconds(time_t));
         }
     }
 }

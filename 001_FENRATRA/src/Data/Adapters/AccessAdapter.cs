@@ -321,18 +321,19 @@ namespace FENRATRA.Data.Adapters
         }
 
         /// <summary>
-        /// Moves the first "LIMIT n" into a Jet TOP clause: "SELECT * FROM t LIMIT 5" becomes
-        /// "SELECT TOP 5 * FROM t ", with the trailing space left where LIMIT was.
+        /// Moves the first "LIMIT n" (in any case) into a Jet TOP clause on the first, outer
+        /// SELECT: "SELECT * FROM t LIMIT 5" becomes "SELECT TOP 5 * FROM t ", with the trailing
+        /// space left where LIMIT was.
         /// </summary>
         public string TranslateCommand(string sql)
         {
-            if (sql.Contains("LIMIT"))
+            if (sql.ToUpper().Contains("LIMIT"))
             {
                 Match match = Regex.Match(sql, @"LIMIT (\d+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
                 if (match.Success)
                 {
                     sql = sql.Replace(match.Groups[0].Value, string.Empty);
-                    sql = sql.Replace("SELECT", "SELECT TOP " + match.Groups[1].Value);
+                    sql = new Regex("SELECT", RegexOptions.IgnoreCase).Replace(sql, "SELECT TOP " + match.Groups[1].Value, 1);
                 }
             }
             return sql;

@@ -30,7 +30,8 @@ namespace FENRATRA.UX.Controls {
 		[Browsable(false)]
 		public string SortedBy
 		{
-			get { return this.Columns[this.sorter.SortColumn].Name; }
+			// Null until the list has been sorted.
+			get { return this.sorter == null || this.sorter.SortColumn == -1 ? null : this.Columns[this.sorter.SortColumn].Name; }
 			set { this.SortBy(value); }
 		}
 
@@ -262,6 +263,8 @@ namespace FENRATRA.UX.Controls {
 					}
 
 					e.Graphics.DrawImage(bitmap, x, y, width, height);
+					// The image list hands out a new bitmap on every read.
+					bitmap.Dispose();
 				}
 			} else {
 				e.DrawDefault = true;
@@ -334,12 +337,15 @@ namespace FENRATRA.UX.Controls {
 						value = this.comparer.Compare(item1.Text, item2.Text);  
 					}
 				} else {
-					if (item1.SubItems[this.sorted].Text == string.Empty && item2.SubItems[this.sorted].Text != string.Empty) {
+					// A row with fewer subitems reads as empty in this column.
+					string text1 = this.sorted < item1.SubItems.Count ? item1.SubItems[this.sorted].Text : string.Empty;
+					string text2 = this.sorted < item2.SubItems.Count ? item2.SubItems[this.sorted].Text : string.Empty;
+					if (text1 == string.Empty && text2 != string.Empty) {
 						return 1;
-					} else if (item1.SubItems[this.sorted].Text != string.Empty && item2.SubItems[this.sorted].Text == string.Empty) {
+					} else if (text1 != string.Empty && text2 == string.Empty) {
 						return -1;
 					} else {
-						value = this.comparer.Compare(item1.SubItems[this.sorted].Text, item2.SubItems[this.sorted].Text);
+						value = this.comparer.Compare(text1, text2);
 					}
 				}
 
