@@ -139,6 +139,11 @@ namespace FENRATRA.Tests
             Helpers.OnDialog("OK", f => { said = Helpers.Text(f); Helpers.Click(f, "OK"); });
             new BC4Helper().ShowRealtimeOptions(IntPtr.Zero, "FOO", Settings("demo", "secret"));
             Assert.Contains("Options are not available for this symbol.", said);
+
+            // A user whose account list is empty.
+            Helpers.OnDialog(f => { said = Helpers.Text(f); f.Close(); });
+            new BC4Helper().ShowRealtimeOptions(IntPtr.Zero, "XYZ", Settings("newbie", "newbie"));
+            Assert.Contains("No eligible accounts found", said);
         }
 
         [Fact]
@@ -174,11 +179,46 @@ namespace FENRATRA.Tests
         }
 
         [Fact]
+        public void CalculatorChartsAPutOfAChainExpiringToday()
+        {
+            var stock = new Stock { Symbol = "XYZ", Last = 52.3f, Open = 51f, High = 53f, Low = 50f };
+            var chain = new StockOptionChain(0);
+            var quotes = new StockOptionQuotes();
+            foreach (float strike in new[] { 47.5f, 50f, 52.5f, 55f, 57.5f })
+            {
+                var put = new StockOption("XYZ" + strike + "P", strike, StockOptionType.Put);
+                chain.Puts.Add(put);
+                chain.Calls.Add(new StockOption("XYZ" + strike, strike, StockOptionType.Call));
+                // The two highest puts have no quote.
+                float theo = Math.Max(strike - 52.3f, 0) + 2f;
+                if (strike < 55f)
+                    quotes.Add(new StockOptionQuote(put) { Bid = theo - 0.1f, Ask = theo + 0.1f, TheoVal = theo, Intrinsic = Math.Max(strike - 52.3f, 0) });
+            }
+            Exception activating = null, drawing = null;
+            Helpers.OnDialog("Show PT Chart", f =>
+            {
+                var list = Helpers.Find<ListView>(f, l => l.Items.Count > 0);
+                // Several rows activated at once chart nothing.
+                list.Items[0].Selected = list.Items[1].Selected = true;
+                activating = Record.Exception(() => typeof(ListView).GetMethod("OnItemActivate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list, new object[] { EventArgs.Empty }));
+                list.Items[0].Selected = false;
+                Helpers.Click(f, "Show PT Chart");
+                var graph = Helpers.Find<Control>(f, c => c.GetType().Name == "PLGraph");
+                drawing = Record.Exception(() => graph.DrawToBitmap(new System.Drawing.Bitmap(graph.Width, graph.Height), new System.Drawing.Rectangle(0, 0, graph.Width, graph.Height)));
+                f.Close();
+            });
+            new BC4Helper().ShowTheorheticalCalculator(IntPtr.Zero, stock, chain, quotes, StockOptionType.Put);
+            Assert.Null(activating);
+            Assert.Null(drawing);
+        }
+
+        [Fact]
         public void PriceDistributionOpensAfterLoggingInWithTheDialogsCredentials()
         {
             Settings settings = Settings("demo", "wrong");
             string chain = null;
             bool lowLabel = false;
+            Exception cleared = null;
             // Cancel in the login dialog goes back to the failed-login prompt.
             Helpers.OnDialog("Retry", failed =>
             {
@@ -193,6 +233,12 @@ namespace FENRATRA.Tests
                             {
                                 chain = Helpers.Find<ComboBox>(window, c => true).SelectedItem as string;
                                 var graph = Helpers.Find<PictureBox>(window, p => true);
+                                // A cleared day box, then the days back in.
+                                var maxDays = Helpers.Find<MaskedTextBox>(window, m => m.Name == "maskedTextBoxMaxDays");
+                                string days = maxDays.Text;
+                                maxDays.Text = string.Empty;
+                                cleared = Record.Exception(() => Helpers.Click(window, "Refresh"));
+                                maxDays.Text = days;
                                 Helpers.Click(window, "Refresh");
                                 // The price axis' low label, drawn at its left end only while the axis starts above 0.
                                 var bitmap = new System.Drawing.Bitmap(graph.Width, graph.Height);
@@ -212,6 +258,7 @@ namespace FENRATRA.Tests
             });
             ((IBCHelper)new BC4Helper()).ShowPriceDistributionVersusOptionPrices(IntPtr.Zero, "XYZ", 200, Prices(200), settings);
             Assert.Equal(DateTime.Today.AddDays(18).ToString(), chain);
+            Assert.Null(cleared);
             Assert.True(lowLabel);
         }
 
@@ -220,7 +267,7 @@ namespace FENRATRA.Tests
         {
             int best = ((IBCHelper)new BC4Helper()).GetBestStartIndex(IntPtr.Zero, "XYZ", 200, Prices(200), Settings(null, null));
             Assert.InRange(best, 200 - 90, 200 - 44);
-            Assert.Equal("XYZ  120121C00042050", BC4Helper.GetOptionSymbol("XYZ", new DateTime(2012, 1, 21), StockOptionType.Call, 42.5f));
+            Assert.Equal("XYZ  120121C00042500", BC4Helper.GetOptionSymbol("XYZ", new DateTime(2012, 1, 21), StockOptionType.Call, 42.5f));
             Assert.Throws<ArgumentException>(() => BC4Helper.GetOptionSymbol("XYZ", DateTime.Today, StockOptionType.Both, 1f));
         }
 
@@ -233,13 +280,24 @@ namespace FENRATRA.Tests
         [Fact]
         public void RecentSymbolsAreListedNewestFirstAndTrimmed()
         {
-            var recent = new RecentSymbols { UserAdapter = Helpers.Database("symbolhistory.sql") };
-            foreach (string symbol in new[] { "XYZ", "ABC", "DEF", "XYZ" })
+            var db = Helpers.Database("symbolhistory.sql");
+            var recent = new RecentSymbols { UserAdapter = db };
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+            try
             {
-                recent.RecordSymbol(symbol);
-                System.Threading.Thread.Sleep(1100);
+                foreach (string symbol in new[] { "XYZ", "ABC", "DEF", "XYZ" })
+                {
+                    recent.RecordSymbol(symbol);
+                    System.Threading.Thread.Sleep(1100);
+                }
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
             Assert.Equal(new[] { "XYZ", "DEF", "ABC" }, recent.GetSymbolHistory(5));
+            Assert.InRange(Convert.ToDateTime(db.ExecuteScalar("SELECT MAX(historyDate) FROM symbolhistory"), System.Globalization.CultureInfo.InvariantCulture), DateTime.Now.AddMinutes(-1), DateTime.Now);
             recent.TrimSymbolHistory(2);
             Assert.Equal(new[] { "XYZ", "DEF" }, recent.GetSymbolHistory(5));
         }

@@ -134,12 +134,13 @@ namespace Stubs.Data
 
         /// <summary>
         /// Access SQL to SQLite: "SELECT TOP n" gets a LIMIT n at the end of its own query (or
-        /// bracketed sub-query), a #date# literal in the current culture becomes an ISO text that
-        /// sorts as dates do, @@IDENTITY the last inserted row id, a COUNTER key an autoincrement one.
+        /// bracketed sub-query), a #date# literal (month first, as Jet reads it) becomes an ISO
+        /// text that sorts as dates do, @@IDENTITY the last inserted row id, a COUNTER key an
+        /// autoincrement one.
         /// </summary>
         public string TranslateCommand(string sql)
         {
-            sql = Regex.Replace(sql, @"#([^#']+)#", m => "'" + DateTime.Parse(m.Groups[1].Value, CultureInfo.CurrentCulture).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'");
+            sql = Regex.Replace(sql, @"#([^#']+)#", m => "'" + DateTime.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'");
             sql = Regex.Replace(sql, @"@@IDENTITY", "last_insert_rowid()", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bCOUNTER\s+PRIMARY\s+KEY\b", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
             Match top;

@@ -30,10 +30,10 @@ namespace FENRATRA.Options {
 				throw new ArgumentException("Can not have type 'both'", "type");
 			} else {
 				// The symbol is the root, two spaces, a two-digit year, month, day, C or P, five
-				// digits of whole strike and three digits for the fraction times 100; e.g. strike
-				// 42.5 expiring 2012-01-21 as a call gives "XYZ  120121C00042050". Years before
+				// digits of whole strike and three digits for the fraction times 1000; e.g. strike
+				// 42.5 expiring 2012-01-21 as a call gives "XYZ  120121C00042500". Years before
 				// 2000 give a negative year field.
-				return String.Format("{0}  {1:00}{2:00}{3:00}{4}{5:00000}{6:000}", securitySymbol, (expiration.Year - 2000), expiration.Month, expiration.Day, (type == StockOptionType.Call ? 'C' : 'P'), Math.Floor(strike), (strike-Math.Floor(strike))*100);
+				return String.Format("{0}  {1:00}{2:00}{3:00}{4}{5:00000}{6:000}", securitySymbol, (expiration.Year - 2000), expiration.Month, expiration.Day, (type == StockOptionType.Call ? 'C' : 'P'), Math.Floor(strike), (strike-Math.Floor(strike))*1000);
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace FENRATRA.Options
                 if (last < op.Strike)
                 {
                     //We just assume that "straight down the middle" is closer to this option. That is up to you to change/improve.
-                    if (Math.Abs(last - op.Strike) < last - prev.Strike) return op;
+                    if (Math.Abs(last - op.Strike) <= last - prev.Strike) return op;
                     else
                     {
                         index--; //we need to decrease our index as we return the previous option rather than the "current" option

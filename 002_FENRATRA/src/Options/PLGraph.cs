@@ -220,13 +220,14 @@ namespace FENRATRA.Options
 			var labelBrush = new SolidBrush(LabelColor);
 			var current = stock.Last;
 
-			var days = (int)(chain.Expiration.Date.Subtract(DateTime.Today).TotalDays);
+			// A chain that expires today (or has expired) still spans one day.
+			var days = Math.Max(1, (int)(chain.Expiration.Date.Subtract(DateTime.Today).TotalDays));
 			// The width of this bold sample sets both side label columns, and its height sets the
 			// top and bottom margins.
 			var yFontsize = g.MeasureString(" +100.00 ",
 				new Font(Font, Font.Style | FontStyle.Bold));
 			var surrounding = chain[option.Type].Values.SurroundingOptions
-				(strikesOut, chain.Calls.Values.IndexOf(option)).ToList();
+				(strikesOut, chain[option.Type].Values.IndexOf(option)).ToList();
 			var xscale = ((Width - (yFontsize.Width * 2f)) / days);
 
 			// The top of the price scale is the ask of the first quoted option, scanning in from
@@ -236,8 +237,9 @@ namespace FENRATRA.Options
 			if (!quotes.Contains(firstOption))
 			{
 				var i = SelectedOption.Type == StockOptionType.Call ? 1 : -1;
+				// Inward from either end: up the list for calls, down it for puts.
 				while (!quotes.Contains(firstOption))
-					firstOption = surrounding[firstStockOption + i++];
+					firstOption = surrounding[firstStockOption + (i > 0 ? i++ : i--)];
 			}
 			var max = quotes[firstOption].Ask;
 			DrawGrid(g, labelBrush, days, yFontsize, max, xscale);

@@ -75,7 +75,7 @@ namespace FENRATRA.Options
 				return;
 			}
 
-			dispSymbol.Text = string.Empty;
+			BeginInvoke(new MethodInvoker(() => dispSymbol.Text = string.Empty));
 			symbol          = sym;
 			// Clearing listening makes the running updater leave its loop, and the Join waits for
 			// it so only one updater ever writes to chains and stock. The wait can last up to one
@@ -363,6 +363,8 @@ namespace FENRATRA.Options
 					return true;
 				}
 
+				// The updater stops for good, so a later close goes straight through.
+				closing   = true;
 				listening = false;
 			}
 			else
@@ -483,10 +485,15 @@ namespace FENRATRA.Options
 			li.Name = quote.Symbol;
 			li.Tag  = quote;
 
-			// A new item has only its Text subitem, so the first fill appends columns in call
-			// order. Later passes write by index instead.
+			// A new item has only its Text subitem, so the first fill appends each column at its
+			// index, with "?" in any column skipped before it. Later passes write by index instead.
 			if (li.SubItems.Count <= 1)
-				update = (i, v) => li.SubItems.Add(v);
+				update = (i, v) =>
+				{
+					while (li.SubItems.Count < i)
+						li.SubItems.Add("?");
+					li.SubItems.Add(v);
+				};
 			else
 				update = (i, v) =>
 				{

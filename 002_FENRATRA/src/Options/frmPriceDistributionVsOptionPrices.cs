@@ -318,7 +318,7 @@ namespace FENRATRA.Options
 				for (int ii=1; ; ii++)
 				{
 					int breakCount = 0;
-					if ( (callAtmIndex - ii) >= 0 && downCount < 3 )
+					if ( (callAtmIndex - ii) >= 0 && upCount < 3 )
 					{
 						double tempAsk = quotes[StockOptionType.Call][quotes[StockOptionType.Call].Keys[callAtmIndex-ii]].Ask - (stock.Last - quotes[StockOptionType.Call].Keys[callAtmIndex-ii]);
 						if (tempAsk != prevAsk && Math.Abs(tempAsk-prevAsk) >= 0.05)
@@ -335,7 +335,7 @@ namespace FENRATRA.Options
 						upCount++;
 						breakCount++;
 					}
-					if ( (callAtmIndex + ii) < quotes[StockOptionType.Call].Keys.Count && upCount < 3 )
+					if ( (callAtmIndex + ii) < quotes[StockOptionType.Call].Keys.Count && downCount < 3 )
 					{
 						double tempAsk = quotes[StockOptionType.Call][quotes[StockOptionType.Call].Keys[callAtmIndex+ii]].Ask;
 						if (tempAsk != prevAskV && Math.Abs(tempAsk-prevAskV) >= 0.05)
@@ -393,8 +393,11 @@ namespace FENRATRA.Options
 			catch (CommunicationException)
 			{
 			}
-			// The graph is repainted even after a communication failure, using whatever fields
-			// were set before it.
+			catch (FormatException)
+			{
+			}
+			// The graph is repainted even after a communication failure or a day box that is not
+			// a number, using whatever fields were set before it.
 			this.pictureBoxGraph.Invalidate();
 			return;
 		}
@@ -432,6 +435,9 @@ namespace FENRATRA.Options
 		private void pictureBoxGraph_Paint(object sender, PaintEventArgs e)
 		{
 			e.Graphics.Clear( Color.Black );
+			// Nothing to draw until a refresh has set the price range.
+			if (this._priceRangeHigh <= this._priceRangeLow)
+				return;
 			// Have to determine highest so we can scale to fit...
 			double nm, op, call;
 			double prevNM, prevOP, prevCall;

@@ -421,7 +421,9 @@ namespace FENRATRA.Options
 
 		private void returns_ItemActivate(object sender, EventArgs e)
 		{
-			ShowGraph(SelectedOption);
+			// As with the chart button, only a single row is charted.
+			if (SelectedOption != null)
+				ShowGraph(SelectedOption);
 		}
 
 		private void ShowGraph(StockOption option)

@@ -16,9 +16,9 @@ namespace FENRATRA.QualaLin {
             // Any older row for the symbol is deleted first, so each symbol has only one
             // timestamp.
             userAdapter.Execute("DELETE FROM symbolhistory WHERE (symbol='" + symbol + "')");
-            // The date is written between # marks in the current culture's text form, which the
-            // database must parse.
-            userAdapter.Execute("INSERT INTO symbolhistory (symbol,historyDate) VALUES ('" + symbol + "',#" + DateTime.Now + "#)");
+            // The date is written between # marks in the month-first form that the database reads
+            // whatever the culture.
+            userAdapter.Execute("INSERT INTO symbolhistory (symbol,historyDate) VALUES ('" + symbol + "',#" + DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture) + "#)");
         }
 
         public String[] GetSymbolHistory(Int32 length) {

@@ -191,13 +191,12 @@ namespace FENRATRA.Options.ThinkOrSwim
             return result;
         }
         /// <summary>
-        /// Only the first array element is read. An empty array makes array[0] throw instead of
-        /// returning false.
+        /// Only the first array element is read. A missing or empty array returns false.
         /// </summary>
         private static bool TryGetLong(JArray array, out long value)
         {
             value = long.MinValue;
-            if (array == null)
+            if (array == null || array.Count == 0)
             {
                 return false;
             }
@@ -218,21 +217,28 @@ namespace FENRATRA.Options.ThinkOrSwim
         private static bool TryGetFloat(JArray array, out float value)
         {
             value = float.MinValue;
-            if (array == null)
+            if (array == null || array.Count == 0)
             {
                 return false;
             }
-            // A JSON null element gives a null string, and input.Length then throws.
+            // A JSON null element gives a null string, which has no value.
             string input = array[0].Value<String>();
+            if (input == null)
+            {
+                return false;
+            }
             // A single trailing non-digit, such as a suffix letter, is cut before parsing. Only
             // one character is removed.
             if (input.Length > 0 && !Char.IsDigit(input[input.Length - 1]))
             {
                 input = input.Substring(0, input.Length - 1);
             }
-            // Unlike TryGetLong, this parse uses the current culture, so decimal separators depend
-            // on the machine locale.
-            return float.TryParse(input.Trim(), out value);
+            // Invariant culture like TryGetLong, so the feed's dot decimal is read whatever the
+            // machine locale is.
+            return float.TryParse(input.Trim(),
+                System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
+                System.Globalization.NumberFormatInfo.InvariantInfo,
+                out value);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace FENRATRA.Options.ThinkOrSwim {
             if (!m.Success) {
                 // An empty accounts list raises NoAccountException; any other mismatch raises
                 // FormatException.
-                Match noAccounts = Regex.Match(contents, @"accounts\s*:\s*\[\s],", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                Match noAccounts = Regex.Match(contents, @"accounts\s*:\s*\[\s*],", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
                 if (noAccounts.Success)
                     throw new NoAccountException();
