@@ -69,7 +69,11 @@ namespace FENRATRA.Tests
         public void ListenerReportsAvailableUpdatesUntilStopped()
         {
             string root;
-            using (Helpers.Serve(Server(), out root))
+            // The list is not on the server yet: the first checks fail, later ones find it.
+            var files = Server();
+            byte[] list = files["product.xml"];
+            files.Remove("product.xml");
+            using (Helpers.Serve(files, out root))
             {
                 Updater updater = Prepare();
                 Updater.RootURI = new Uri(root);
@@ -77,6 +81,8 @@ namespace FENRATRA.Tests
                 UpdateCollection available = null;
                 updater.UpdatesAvailable += u => { available = u; seen.Set(); };
                 updater.StartListener(100);
+                System.Threading.Thread.Sleep(500);
+                files["product.xml"] = list;
                 Assert.True(seen.WaitOne(5000));
                 updater.StopListener();
                 Assert.False(updater.Listening);
@@ -198,6 +204,9 @@ namespace FENRATRA.Tests
             }
             UpdateCollection updates = ReadXml();
             updates[0].Changes.Add(new SQLChange("UPDATE t SET v = 7", "main"));
+            // A value to delete that is already gone.
+            Registry.SetValue(Key, "Version", "4");
+            updates[0].Changes.Add(new RegistryChange(string.Empty, Key, "Gone", RegistryAction.Delete));
             Updater.WriteManifest(updates, new AdapterCollection("main", new Stubs.Data.SqliteAdapter(dbFile)));
 
             string said = null;
@@ -246,6 +255,20 @@ namespace FENRATRA.Tests
             Assert.Contains("Errors occured", said);
             Assert.Contains("rolled back", said);
             Assert.Equal("old b", File.ReadAllText(Path.Combine(install, "b.txt")));
+
+            // An SQL change on a database that has no file backup cannot be undone; one that failed left nothing to undo.
+            using (var db = new Stubs.Data.SqliteAdapter(Path.Combine(backup, "host.db")))
+            {
+                db.Open();
+                db.Execute("CREATE TABLE t (v INTEGER)");
+                var sql = new SQLChange("UPDATE t SET v = 7", "main");
+                Assert.True(sql.Execute(db));
+                Assert.False(sql.Rollback());
+                Assert.NotNull(sql.RollbackException);
+                var failed = new SQLChange("UPDATE missing SET v = 7", "main");
+                Assert.False(failed.Execute(db));
+                Assert.True(failed.Rollback());
+            }
         }
 
         [Fact]

@@ -92,7 +92,8 @@ namespace FENRATRA.Updates
                 if (k == null) return false;
             }
             int x = k.ValueCount;
-            k.DeleteValue(name);
+            // A value that is already gone counts as deleted.
+            k.DeleteValue(name, false);
             if (k.GetValue(name) == null)
                 return true;
             return false;

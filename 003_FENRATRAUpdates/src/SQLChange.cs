@@ -87,6 +87,12 @@ namespace FENRATRA.Updates
 #pragma warning disable CSE0002
             if (fbackup != null && fbackup.BackedUp)
                 fbackup.Restore(true, true);
+            else if (executed && ExecuteException == null)
+            {
+                // The query ran and no copy of the database was made, so nothing undoes it.
+                RollbackException = new InvalidOperationException("The change to database '" + database + "' can not be undone: no backup of it was made.");
+                return false;
+            }
 #pragma warning restore CSE0002
             return true;
         }

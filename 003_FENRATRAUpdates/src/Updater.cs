@@ -674,7 +674,10 @@ namespace FENRATRA.Updates {
 			// Write out the update manifest file
 			WriteManifest(updates, adapters);
 
-			LaunchUpdater(args.ToString());
+			// Nothing is updated when the updater did not start, so the application stays open.
+			if (!LaunchUpdater(args.ToString())) {
+				return;
+			}
 
 			if (parentWindow == IntPtr.Zero) {
 				Environment.Exit(0);
@@ -734,7 +737,8 @@ namespace FENRATRA.Updates {
 		/// Sets up and calls the updater utility to install our updates and restart the application when finished
 		/// </summary>
 		/// <param name="args"></param>
-		private void LaunchUpdater(String args) {
+		/// <returns>False when the user declined to start it.</returns>
+		private bool LaunchUpdater(String args) {
 			// Setup how the utility will be called
 			using (Process process = new Process()) {
 				// If one exists in the backup directory, set it up as the updater to be used
@@ -782,6 +786,7 @@ namespace FENRATRA.Updates {
 						}
 					}
 				}
+				return done;
 			}
 		}
 
@@ -984,7 +989,13 @@ namespace FENRATRA.Updates {
 				EndInit();
 
 				while (listen) {
-					UpdateCollection updates = CheckUpdates(false);
+					UpdateCollection updates;
+					try {
+						updates = CheckUpdates(false);
+					} catch (WebException) {
+						// A failed check is tried again after the next sleep.
+						updates = null;
+					}
 					if (updates != null && updates.Count > 0) {
 						UpdatesAvailableEventHandler handler = updatesAvailable;
 						if (handler != null) { handler(updates); }
