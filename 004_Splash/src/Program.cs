@@ -937,18 +937,18 @@ namespace Splash
 				finally
 				{
 					// Clean up and close streams
+					if (zlibStream != null)
+						zlibStream.Close();
+					if (zlibFile != null)
+					{
+						zlibFile.Close();
+						zlibFile.Dispose();
+					}
+
 					if (mdbStream != null)
 					{
 						mdbStream.Flush();
 						mdbStream.Close();
-
-						if (zlibStream != null)
-							zlibStream.Close();
-						if (zlibFile != null)
-						{
-							zlibFile.Close();
-							zlibFile.Dispose();
-						}
 
 						try
 						{
