@@ -117,15 +117,27 @@ namespace FENRATRA.Tests
                 });
                 Helpers.Click(failed, "Retry");
             });
-            new BC4Helper().ShowRealtimeOptions(IntPtr.Zero, "XYZ", settings);
+            // On a machine whose decimal separator is a comma; the feed's numbers have a dot.
+            var german = new System.Globalization.CultureInfo("de-DE");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture = german;
+            try
+            {
+                new BC4Helper().ShowRealtimeOptions(IntPtr.Zero, "XYZ", settings);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+            }
 
             Assert.Equal("demo", new Settings(settings.Database)["optionsUser"]);
             Assert.NotNull(row);
             Assert.NotEqual("?", row[0]);
             Assert.Equal("40", row[5]);
-            Assert.InRange(double.Parse(row[6]), 11.9, 12.7);
-            Assert.Equal("52.5", highlighted);
-            Assert.StartsWith("XYZ - Open: 51.10", title);
+            Assert.InRange(double.Parse(row[6], german), 11.9, 12.7);
+            Assert.Equal("52,5", highlighted);
+            Assert.StartsWith("XYZ - Open: 51,10", title);
             Assert.True(timeValueFollowsAsk);
             Assert.InRange(switching, 0, 5000);
             Assert.Equal(new[] { StockOptionType.Put }, shown);
@@ -187,9 +199,8 @@ namespace FENRATRA.Tests
             foreach (float strike in new[] { 47.5f, 50f, 52.5f, 55f, 57.5f })
             {
                 var put = new StockOption("XYZ" + strike + "P", strike, StockOptionType.Put);
+                // Only puts in this chain; the two highest have no quote.
                 chain.Puts.Add(put);
-                chain.Calls.Add(new StockOption("XYZ" + strike, strike, StockOptionType.Call));
-                // The two highest puts have no quote.
                 float theo = Math.Max(strike - 52.3f, 0) + 2f;
                 if (strike < 55f)
                     quotes.Add(new StockOptionQuote(put) { Bid = theo - 0.1f, Ask = theo + 0.1f, TheoVal = theo, Intrinsic = Math.Max(strike - 52.3f, 0) });
