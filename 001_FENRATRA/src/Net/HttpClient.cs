@@ -255,10 +255,13 @@ namespace FENRATRA.Net {
         public bool Download(object tag)
         {
         	downloads.Tag = tag;
-        	// A downloader used before starts its jobs, threads and byte counts afresh.
+        	// A downloader used before starts its jobs, threads, byte counts, retries and outcome
+        	// afresh.
         	current = -1;
         	startedThreads = 0;
         	total = done = 0;
+        	retryCounts = null;
+        	failed = canceled = discovered = false;
 
             if (downloads.Count == 0)
             {
