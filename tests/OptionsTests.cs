@@ -30,7 +30,8 @@ namespace FENRATRA.Tests
 
         public void Dispose()
         {
-            server.Kill();
+            if (!server.HasExited)
+                server.Kill();
         }
 
         static Settings Settings(string user, string password)
@@ -142,6 +143,40 @@ namespace FENRATRA.Tests
             Assert.InRange(switching, 0, 5000);
             Assert.Equal(new[] { StockOptionType.Put }, shown);
             Assert.Equal(new[] { StockOptionType.Put }, switched);
+        }
+
+        [Fact]
+        public void TheRealtimeWindowClosesAfterItsCommunicationErrorIsCancelled()
+        {
+            bool forced = false;
+            Timer guard = new Timer { Interval = 20000 };
+            Helpers.OnDialog("What If?", window =>
+            {
+                // A window still open after twenty seconds is closed by force.
+                guard.Tick += (s, e) => { guard.Stop(); forced = true; window.Dispose(); };
+                guard.Start();
+                var list = Helpers.Find<ListView>(window, l => l.Name == "list");
+                var filled = new Timer { Interval = 200 };
+                filled.Tick += (s, e) =>
+                {
+                    if (list.Items.Count == 0) return;
+                    filled.Stop();
+                    // The provider goes away; after the retries the error prompt is cancelled,
+                    // and a moment later the user closes the window.
+                    server.Kill();
+                    Helpers.OnDialog("Retry", error =>
+                    {
+                        Helpers.Click(error, "Cancel");
+                        var close = new Timer { Interval = 1000 };
+                        close.Tick += (s2, e2) => { close.Stop(); window.Close(); };
+                        close.Start();
+                    });
+                };
+                filled.Start();
+            });
+            new BC4Helper().ShowRealtimeOptions(IntPtr.Zero, "XYZ", Settings("demo", "secret"));
+            guard.Stop();
+            Assert.False(forced);
         }
 
         [Fact]

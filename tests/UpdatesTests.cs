@@ -70,9 +70,9 @@ namespace FENRATRA.Tests
         {
             string root;
             // The list is not on the server yet: the first checks fail, later ones find it.
-            var files = Server();
-            byte[] list = files["product.xml"];
-            files.Remove("product.xml");
+            var files = new System.Collections.Concurrent.ConcurrentDictionary<string, byte[]>(Server());
+            byte[] list;
+            files.TryRemove("product.xml", out list);
             using (Helpers.Serve(files, out root))
             {
                 Updater updater = Prepare();
