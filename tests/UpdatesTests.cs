@@ -256,6 +256,12 @@ namespace FENRATRA.Tests
             Assert.Contains("rolled back", said);
             Assert.Equal("old b", File.ReadAllText(Path.Combine(install, "b.txt")));
 
+            // A file for the global assembly cache fails, and says why.
+            File.WriteAllText(Path.Combine(backup, "c.dll.upg"), "new c");
+            var gac = new FileChange("c.dll", FileChangeAction.Add, false, false, true);
+            Assert.False(gac.Execute(null));
+            Assert.IsType<NotSupportedException>(gac.ExecuteException);
+
             // An SQL change on a database that has no file backup cannot be undone; one that failed left nothing to undo.
             using (var db = new Stubs.Data.SqliteAdapter(Path.Combine(backup, "host.db")))
             {

@@ -136,7 +136,7 @@ namespace FENRATRA.Updates
                             throw new NotSupportedException("Installing into the global assembly cache is not supported.");
                         }
                     }
-                    catch (IOException ex)
+                    catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is NotSupportedException)
                     {
                         ExecuteException = ex;
                         moved = false;
