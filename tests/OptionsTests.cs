@@ -45,6 +45,22 @@ namespace FENRATRA.Tests
             return settings;
         }
 
+        /// <summary>Runs act with culture on this thread and on the threads started meanwhile.</summary>
+        static void InCulture(System.Globalization.CultureInfo culture, Action act)
+        {
+            var before = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+            try
+            {
+                act();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = before;
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+        }
+
         [DllImport("libc")]
         static extern IntPtr mmap(IntPtr address, UIntPtr length, int protection, int flags, int fd, IntPtr offset);
 
@@ -120,17 +136,7 @@ namespace FENRATRA.Tests
             });
             // On a machine whose decimal separator is a comma; the feed's numbers have a dot.
             var german = new System.Globalization.CultureInfo("de-DE");
-            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture = german;
-            try
-            {
-                new BC4Helper().ShowRealtimeOptions(IntPtr.Zero, "XYZ", settings);
-            }
-            finally
-            {
-                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
-                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
-            }
+            InCulture(german, () => new BC4Helper().ShowRealtimeOptions(IntPtr.Zero, "XYZ", settings));
 
             Assert.Equal("demo", new Settings(settings.Database)["optionsUser"]);
             Assert.NotNull(row);
@@ -328,20 +334,14 @@ namespace FENRATRA.Tests
         {
             var db = Helpers.Database("symbolhistory.sql");
             var recent = new RecentSymbols { UserAdapter = db };
-            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
-            try
+            InCulture(new System.Globalization.CultureInfo("en-GB"), () =>
             {
                 foreach (string symbol in new[] { "XYZ", "ABC", "DEF", "XYZ" })
                 {
                     recent.RecordSymbol(symbol);
                     System.Threading.Thread.Sleep(1100);
                 }
-            }
-            finally
-            {
-                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
             Assert.Equal(new[] { "XYZ", "DEF", "ABC" }, recent.GetSymbolHistory(5));
             Assert.InRange(Convert.ToDateTime(db.ExecuteScalar("SELECT MAX(historyDate) FROM symbolhistory"), System.Globalization.CultureInfo.InvariantCulture), DateTime.Now.AddMinutes(-1), DateTime.Now);
             recent.TrimSymbolHistory(2);
