@@ -46,6 +46,8 @@ namespace FENRATRA.Tests
             // OleDb does not run here, so the adapter is made without its connection.
             var access = (FENRATRA.Data.Adapters.AccessAdapter)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(FENRATRA.Data.Adapters.AccessAdapter));
             Assert.Equal("SELECT TOP 5 * FROM t WHERE id IN (SELECT id FROM u) ", access.TranslateCommand("select * FROM t WHERE id IN (SELECT id FROM u) limit 5"));
+            // A union is limited as a whole.
+            Assert.Equal("SELECT TOP 5 * FROM (SELECT a FROM t UNION SELECT a FROM u )", access.TranslateCommand("SELECT a FROM t UNION SELECT a FROM u LIMIT 5"));
         }
     }
 
@@ -196,13 +198,17 @@ namespace FENRATRA.Tests
         }
 
         [Fact]
-        public void SortingAddedAfterTheFirstBuildChangesTheQuery()
+        public void SortingOrGroupingAddedAfterTheFirstBuildChangesTheQuery()
         {
             using (var db = Filled())
             {
                 var set = new ItemSet(db, "settings");
                 set.Load();
                 set.Sorting.Add("settingName", ItemSortDirection.ASC);
+                set.Load();
+                Assert.Equal(new[] { "a", "b", "c" }, set.Values.Select(i => i.Name));
+                db.Execute("INSERT INTO settings (settingName, settingValue) VALUES ('a', '4')");
+                set.Grouping.Add("settingName");
                 set.Load();
                 Assert.Equal(new[] { "a", "b", "c" }, set.Values.Select(i => i.Name));
             }
@@ -276,6 +282,14 @@ namespace FENRATRA.Tests
                 again.Start();
                 Assert.True(again.Join(10000));
                 Assert.Equal(files["c.bin"], File.ReadAllBytes(Path.Combine(dir, "c.bin")));
+
+                // A destination that can not be replaced fails the download, after another file was written.
+                dl.Downloads = new DownloadCollection();
+                dl.Downloads.Add(root + "a.bin", Path.Combine(dir, "a2.bin"));
+                dl.Downloads.Add(root + "b.bin", "/proc/version");
+                dl.Overwrite = true;
+                Assert.False(dl.Download());
+                Assert.Equal(files["a.bin"], File.ReadAllBytes(Path.Combine(dir, "a2.bin")));
             }
         }
 

@@ -194,7 +194,8 @@ namespace FENRATRA.Items
     }
 
     /// <summary>
-    /// A list of column names that renders a GROUP BY list joined by commas.
+    /// A list of column names that renders a GROUP BY list joined by commas and raises an event
+    /// on every change made through its own methods.
     /// </summary>
     public class ItemGrouping : List<string>
     {
@@ -223,6 +224,46 @@ namespace FENRATRA.Items
                 }
                 return order;
             }
+        }
+        public new void Add(string column)
+        {
+            base.Add(column);
+            Changed = true;
+        }
+        public new void AddRange(IEnumerable<string> collection)
+        {
+            base.AddRange(collection);
+            Changed = true;
+        }
+        public new void Remove(string column)
+        {
+            base.Remove(column);
+            Changed = true;
+        }
+        public new void RemoveAt(int index)
+        {
+            base.RemoveAt(index);
+            Changed = true;
+        }
+        public new void RemoveRange(int index, int count)
+        {
+            base.RemoveRange(index, count);
+            Changed = true;
+        }
+        public new void RemoveAll(Predicate<string> match)
+        {
+            base.RemoveAll(match);
+            Changed = true;
+        }
+        public new void Insert(int index, string column)
+        {
+            base.Insert(index, column);
+            Changed = true;
+        }
+        public new void InsertRange(int index, IEnumerable<string> collection)
+        {
+            base.InsertRange(index, collection);
+            Changed = true;
         }
 
         private bool changed = true;

@@ -813,6 +813,9 @@ namespace FENRATRA.Net {
                     }
                     if (fs != null) {
                         fs.Close();
+                        // The next job starts without this job's file, so its own failure
+                        // before it creates one deletes nothing here.
+                        fs = null;
                         downloads[i].Destination.Refresh();
                         // A partial file is never kept: after a retry or an overall failure it is
                         // deleted.
@@ -824,6 +827,7 @@ namespace FENRATRA.Net {
                     }
                     if (inputStream != null) {
                         inputStream.Close();
+                        inputStream = null;
                     }
                 }
             }

@@ -323,7 +323,8 @@ namespace FENRATRA.Data.Adapters
         /// <summary>
         /// Moves the first "LIMIT n" (in any case) into a Jet TOP clause on the first, outer
         /// SELECT: "SELECT * FROM t LIMIT 5" becomes "SELECT TOP 5 * FROM t ", with the trailing
-        /// space left where LIMIT was.
+        /// space left where LIMIT was. A query with a UNION is wrapped, so the union as a whole
+        /// is limited: "SELECT TOP 5 * FROM (... UNION ... )".
         /// </summary>
         public string TranslateCommand(string sql)
         {
@@ -333,7 +334,10 @@ namespace FENRATRA.Data.Adapters
                 if (match.Success)
                 {
                     sql = sql.Replace(match.Groups[0].Value, string.Empty);
-                    sql = new Regex("SELECT", RegexOptions.IgnoreCase).Replace(sql, "SELECT TOP " + match.Groups[1].Value, 1);
+                    if (Regex.IsMatch(sql, @"\bUNION\b", RegexOptions.IgnoreCase))
+                        sql = "SELECT TOP " + match.Groups[1].Value + " * FROM (" + sql + ")";
+                    else
+                        sql = new Regex("SELECT", RegexOptions.IgnoreCase).Replace(sql, "SELECT TOP " + match.Groups[1].Value, 1);
                 }
             }
             return sql;
