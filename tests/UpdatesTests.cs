@@ -261,6 +261,11 @@ namespace FENRATRA.Tests
             var gac = new FileChange("c.dll", FileChangeAction.Add, false, false, true);
             Assert.False(gac.Execute(null));
             Assert.IsType<NotSupportedException>(gac.ExecuteException);
+            // So does a file in a folder that the updater may not change.
+            FileBackup.SourceDirectory = new DirectoryInfo("/proc");
+            var denied = new FileChange("version", FileChangeAction.Delete, false, false, false);
+            Assert.False(denied.Execute(null));
+            Assert.IsType<UnauthorizedAccessException>(denied.ExecuteException);
 
             // An SQL change on a database that has no file backup cannot be undone; one that failed left nothing to undo.
             using (var db = new Stubs.Data.SqliteAdapter(Path.Combine(backup, "host.db")))

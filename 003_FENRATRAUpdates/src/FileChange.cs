@@ -100,10 +100,14 @@ namespace FENRATRA.Updates
                     if (RegAsm) RunRegAsm(true);
                     if (RegSvr) RunRegSvr(true);
 
-                    backup.Backup(true, true);
+                    if (!backup.Backup(true, true))
+                    {
+                        ExecuteException = backup.LastError;
+                        return false;
+                    }
                 }
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 ExecuteException = ex;
                 return false;
