@@ -62,7 +62,7 @@ namespace FENRATRA
         /// <summary>
         /// File-type values for the second argument of WerRegisterFile.
         /// </summary>
-        public const int WeRegFileTypeUserDocument = 1;
+        public const int WerRegFileTypeUserDocument = 1;
         public const int WerRegFileTypeOther = 2;
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace FENRATRA
         /// </summary>
         public const int NIN_BALLOONSHOW = WM_USER + 2;
         public const int NIN_BALLOONHIDE = WM_USER + 3;
-        public const int NIN_BALOOONTIMEOUT = WM_USER + 4;
+        public const int NIN_BALLOONTIMEOUT = WM_USER + 4;
         public const int NIN_BALLOONUSERCLICK = WM_USER + 5;
         /// <summary>
         /// NIF values are flags, for example NIF_MESSAGE | NIF_ICON | NIF_TIP = 0x07. NIM values
@@ -335,11 +335,11 @@ namespace FENRATRA
         public static extern Boolean SetStdHandle(UInt32 nStdHandle, IntPtr hHandle);
 
         /// <summary>
-        /// regFielType takes the WeReg/WerReg file-type values and dwFlags takes the WER_FILE
+        /// fileType takes the WerRegFileType values and dwFlags takes the WER_FILE
         /// flags. A return of 0 is S_OK.
         /// </summary>
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
-        public static extern uint WerRegisterFile(string pwzFile, int regFielType, int dwFlags);
+        public static extern uint WerRegisterFile(string pwzFile, int fileType, int dwFlags);
 
 
             /// <summary>
@@ -434,7 +434,7 @@ namespace FENRATRA
             /// <summary>
             /// Index -16 selects the window style for GetWindowLong and SetWindowLong.
             /// </summary>
-            public const int GWL_STYEL = -16;
+            public const int GWL_STYLE = -16;
 
             #endregion
 

@@ -1026,7 +1026,7 @@ namespace FENRATRA.Items
             bool cast = autoCast && type.RefType != null;
 
             EventHandler<PercentLoadedEventArgs> ev;
-            double lastper = 0;
+            double lastPercent = 0;
             uint iCount = 0;
 
             while ((!queried || (queried && queue.Count > 0)) && !canceled)
@@ -1059,18 +1059,18 @@ namespace FENRATRA.Items
                     lock (loadedLock)
                         itemsLoaded++;
 
-                    EventHandler<ItemLoadedEventArgs> evil = OnItemLoadedEvent;
-                    if (evil != null)
-                        evil(this, new ItemLoadedEventArgs(this, item, iCount, count));
+                    EventHandler<ItemLoadedEventArgs> itemLoaded = OnItemLoadedEvent;
+                    if (itemLoaded != null)
+                        itemLoaded(this, new ItemLoadedEventArgs(this, item, iCount, count));
 
                     double current = Math.Round(Percent, 0);
-                    if (current != lastper)
+                    if (current != lastPercent)
                     {
                         ev = OnPercentLoadedEvent;
                         if (ev != null)
                             ev(this, new PercentLoadedEventArgs(iCount, count));
 
-                        lastper = current;
+                        lastPercent = current;
                     }
 
                     iCount++;

@@ -124,7 +124,7 @@ namespace FENRATRA.UX {
 		/// <summary>
 		/// Reads the live bar, so this needs td created by init and throws before Show is called.
 		/// </summary>
-		private bool Marquee { get { bool m = false; m = ((TaskDialogProgressBar)td.Controls["progress"]).Marquee; ; return m; } }
+		private bool Marquee { get { return ((TaskDialogProgressBar)td.Controls["progress"]).Marquee; } }
 
 		public PromptResult Show() {
 			// The order matters: init builds td before the stopwatch starts, and td.Show blocks

@@ -251,19 +251,18 @@ namespace FENRATRA.Utils
                     if (queue.Count == sides + 1) queue.Dequeue(); // remove
                     queue.Enqueue(obj); // add
 
-                    T storedObj = obj;
-                    if (storedObj.Equals(center))
+                    if (obj.Equals(center))
                     {
                         // yield queue
-                        foreach (T obj2 in queue)
-                            yield return obj2;
+                        foreach (T queued in queue)
+                            yield return queued;
                         centerFound = true;
                         continue;
                     }
 
                     // After center, up to sides more items are yielded, then the loop stops.
                     if (centerFound && onSide++ < sides)
-                        yield return storedObj;
+                        yield return obj;
                     else
                         if (centerFound) break;
                 }

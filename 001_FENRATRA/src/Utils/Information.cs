@@ -29,48 +29,48 @@ namespace FENRATRA.Utils
                     case TypeCode.String:
                         {
                             string str = (string)obj;
-                            short num;
-                            if (short.TryParse(str, out num))
+                            short shortValue;
+                            if (short.TryParse(str, out shortValue))
                             {
                                 return true;
                             }
-                            int num2;
-                            if (int.TryParse(str, out num2))
+                            int intValue;
+                            if (int.TryParse(str, out intValue))
                             {
                                 return true;
                             }
-                            long num3;
-                            if (long.TryParse(str, out num3))
+                            long longValue;
+                            if (long.TryParse(str, out longValue))
                             {
                                 return true;
                             }
-                            float num4;
-                            if (float.TryParse(str, out num4))
+                            float floatValue;
+                            if (float.TryParse(str, out floatValue))
                             {
                                 return true;
                             }
-                            double num5;
-                            if (double.TryParse(str, out num5))
+                            double doubleValue;
+                            if (double.TryParse(str, out doubleValue))
                             {
                                 return true;
                             }
-                            decimal num6;
-                            if (decimal.TryParse(str, out num6))
+                            decimal decimalValue;
+                            if (decimal.TryParse(str, out decimalValue))
                             {
                                 return true;
                             }
-                            ushort num7;
-                            if (ushort.TryParse(str, out num7))
+                            ushort ushortValue;
+                            if (ushort.TryParse(str, out ushortValue))
                             {
                                 return true;
                             }
-                            uint num8;
-                            if (uint.TryParse(str, out num8))
+                            uint uintValue;
+                            if (uint.TryParse(str, out uintValue))
                             {
                                 return true;
                             }
-                            ulong num9;
-                            if (ulong.TryParse(str, out num9))
+                            ulong ulongValue;
+                            if (ulong.TryParse(str, out ulongValue))
                             {
                                 return true;
                             }

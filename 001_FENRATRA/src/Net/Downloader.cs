@@ -322,18 +322,18 @@ namespace FENRATRA.Net {
             	// dls starts as a copy of every download; entries the user declines are removed
             	// from it, and it replaces downloads at the end.
             	DownloadCollection dls = new DownloadCollection(downloads.Tag);
-                int extistingFiles = 0;
+                int existingFiles = 0;
 
             	for (int i = 0; i < downloads.Count; i++)
             	{
             		if (downloads[i].Destination.Exists)
             		{
-            			extistingFiles++;
+            			existingFiles++;
             		}
                     dls.Add(downloads[i]);
             	}
 
-                if (extistingFiles > 0)
+                if (existingFiles > 0)
                 {
                     IntPtr hWnd = IntPtr.Zero;
                     if (progressOwner != null)
@@ -350,10 +350,10 @@ namespace FENRATRA.Net {
 
                     // The "for all" checkbox only appears when more than one existing file was
                     // found.
-                    if (extistingFiles > 1)
+                    if (existingFiles > 1)
                     {
                         prompt.ShowCheckbox = true;
-                        prompt.CheckboxText = "Do this for all current items (" + extistingFiles + " found)";
+                        prompt.CheckboxText = "Do this for all current items (" + existingFiles + " found)";
                     }
 
                     prompt.Buttons.Add(new FENRATRA.UX.PromptButton("yes", "Yes"));
@@ -373,7 +373,7 @@ namespace FENRATRA.Net {
                                 // when that entry does not exist yet.
                                 if (i != 0)
                                     prompt.Instruction = "Do you want to overwrite " + downloads[i].Destination.Name + "?";
-                                prompt.CheckboxText = "Do this for all current items (" + (extistingFiles--) + " found)";
+                                prompt.CheckboxText = "Do this for all current items (" + (existingFiles--) + " found)";
 
                                 result = prompt.Show();
 
@@ -852,10 +852,10 @@ namespace FENRATRA.Net {
                 // The completion event fires in the last thread to leave, after every job is done.
                 if (currentThreads == 1 && !failed) {
                     try {
-                        FilesDownloadedEventHandler ag = FilesDownloaded;
-                        if (ag != null)
+                        FilesDownloadedEventHandler handler = FilesDownloaded;
+                        if (handler != null)
                         {
-                            ag(downloads);
+                            handler(downloads);
                         }
                     }
                     catch (System.Runtime.InteropServices.COMException) { }
