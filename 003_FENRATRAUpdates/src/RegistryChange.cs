@@ -22,9 +22,9 @@ namespace FENRATRA.Updates
 
         internal RegistryChange(XPathNavigator nav) : base(nav)
         {
-            key = Convert.ToString(nav.GetAttribute("key", string.Empty));
-            name = Convert.ToString(nav.GetAttribute("name", string.Empty));
-            action = (RegistryAction)Enum.Parse(typeof(RegistryAction), Convert.ToString(nav.GetAttribute("action", string.Empty)));
+            key = nav.GetAttribute("key", string.Empty);
+            name = nav.GetAttribute("name", string.Empty);
+            action = (RegistryAction)Enum.Parse(typeof(RegistryAction), nav.GetAttribute("action", string.Empty));
         }
 
         public string Name { get { return name; } }
@@ -91,7 +91,6 @@ namespace FENRATRA.Updates
                 k = k.OpenSubKey(keys[i], true);
                 if (k == null) return false;
             }
-            int x = k.ValueCount;
             // A value that is already gone counts as deleted.
             k.DeleteValue(name, false);
             if (k.GetValue(name) == null)

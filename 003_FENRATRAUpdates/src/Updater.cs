@@ -603,7 +603,7 @@ namespace FENRATRA.Updates {
 				Dictionary<string, Change> changeset = CompactChanges(updates);
 
 				// figure out the base URL for the list of updates
-				String base_path = RootURI.AbsoluteUri.ToString();
+				String base_path = RootURI.AbsoluteUri;
 				if (!base_path.EndsWith("/")) base_path += "/";
 				if (Mode == UpdaterMode.Beta) base_path += "beta/";
 				base_path += product + "/";
@@ -628,7 +628,7 @@ namespace FENRATRA.Updates {
 					downloader.Overwrite = true;
 					downloader.ProgressTitle = "Downloading updates..";
 					downloader.ProgressInstruction = "Updates are being downloaded..";
-					downloader.FilesDownloaded += new Downloader.FilesDownloadedEventHandler(dler_FilesDownloaded);
+					downloader.FilesDownloaded += new Downloader.FilesDownloadedEventHandler(downloader_FilesDownloaded);
 					downloader.ShowProgress = showDialog;
 					downloader.Downloads = downloads;
 					if (!downloader.Download(new KeyValuePair<UpdateCollection, AdapterCollection>(updates, adapters))) {
@@ -682,7 +682,7 @@ namespace FENRATRA.Updates {
 			if (parentWindow == IntPtr.Zero) {
 				Environment.Exit(0);
 			} else {
-				Win32.SendMessage(parentWindow, 0x0010, 0, 0); // WM_CLOSE
+				Win32.SendMessage(parentWindow, Win32.WM_CLOSE, 0, 0);
 			}
 		}
 
@@ -872,10 +872,10 @@ namespace FENRATRA.Updates {
 							// Otherwise replace the cached change
 							} else {
 								change_set.Remove(rc.Path);
-								change_set.Add(rc.Path, (Change)rc);
+								change_set.Add(rc.Path, rc);
 							}
 						} else {
-							change_set.Add(rc.Path, (Change)rc);
+							change_set.Add(rc.Path, rc);
 						}
 					} else if (updates[i].Changes[x] is ExecChange) {
 						ExecChange ec = (ExecChange)updates[i].Changes[x];
@@ -883,7 +883,7 @@ namespace FENRATRA.Updates {
 						// Check for existance and add the migration number to the end
 						int j = -1;
 						while (change_set.ContainsKey(ec.Content + " " + ec.Arguments + (++j).ToString())) ;
-						change_set.Add(ec.Content + " " + ec.Arguments + j.ToString(), (Change)ec);
+						change_set.Add(ec.Content + " " + ec.Arguments + j.ToString(), ec);
 					}
 				}
 			}
@@ -969,8 +969,8 @@ namespace FENRATRA.Updates {
 			}
 		}
 
-		// setup dler event handler
-		private void dler_FilesDownloaded(DownloadCollection downloads) {
+		// setup downloader event handler
+		private void downloader_FilesDownloaded(DownloadCollection downloads) {
 			try {
 				KeyValuePair<UpdateCollection, AdapterCollection> cache = (KeyValuePair<UpdateCollection, AdapterCollection>)downloads.Tag;
 				UpdatesDownloadedEventHandler handler = updatesDownloaded;
