@@ -17,16 +17,14 @@ namespace FENRATRA.Updates
         {
             AppDomain.CurrentDomain.SetupInformation.ShadowCopyFiles = "true";
 
-            string[] arguments = args;
+            if (args.Length < 2) return;
 
-            if (arguments.Length < 2) return;
-
-            if (arguments[0] == "-d")
+            if (args[0] == "-d")
             {
                 try
                 {
-                    if (File.Exists(arguments[1]))
-                        File.Delete(arguments[1]);
+                    if (File.Exists(args[1]))
+                        File.Delete(args[1]);
                 }
                 catch (IOException ex)
                 {
@@ -34,17 +32,17 @@ namespace FENRATRA.Updates
                 }
             }
 
-            FileInfo manifest = new FileInfo(Path.Combine(arguments[0], "updates.manifest"));
+            FileInfo manifest = new FileInfo(Path.Combine(args[0], "updates.manifest"));
 
             if (!manifest.Exists) return;
 
-            FileBackup.BackupDirectory = new DirectoryInfo(arguments[0]);
+            FileBackup.BackupDirectory = new DirectoryInfo(args[0]);
 
-            FileBackup.SourceDirectory = new DirectoryInfo(arguments[1]);
+            FileBackup.SourceDirectory = new DirectoryInfo(args[1]);
 
-            if (arguments.Length == 3)
+            if (args.Length == 3)
             {
-                while (System.Diagnostics.Process.GetProcessesByName(arguments[2]).Length > 0)
+                while (System.Diagnostics.Process.GetProcessesByName(args[2]).Length > 0)
                 {
                     Thread.Sleep(100);
                 }
