@@ -97,7 +97,7 @@ namespace Splash
 				InitDirectories();
 				#endregion
 
-				#region Cleanupz
+				#region Cleanup
 				// Cleanup any leftover .tmp files
 				CleanTemps();
 				#endregion
@@ -197,8 +197,8 @@ namespace Splash
 		/// </summary>
 		static void LaunchSplash()
 		{
-			frmSplash Splash = new frmSplash();
-			Application.Run(Splash);
+			frmSplash splash = new frmSplash();
+			Application.Run(splash);
 		}
 
 		#region Requirement Handling
@@ -429,23 +429,23 @@ namespace Splash
 
 			foreach (Requirement req in copier.ToCopy)
 			{
-				Stream dst = null;
-				FileStream src = null;
+				Stream src = null;
+				FileStream dst = null;
 				try
 				{
-					src = req.Destination.Create();
+					dst = req.Destination.Create();
 					FileInfo origin = new FileInfo(Path.Combine(libPath, req.Destination.Name));
-					dst = origin.OpenRead();
+					src = origin.OpenRead();
 					
 					int offset = 0, read = 0;
-					while ((read = dst.Read(buf, offset, 2048)) > 0)
+					while ((read = src.Read(buf, offset, 2048)) > 0)
 					{
 						offset += read;
 
 						// Write when we've exceeded the buffer or when adding 2048 will exceed the buffer
 						if (offset == (128 * 1024) || (offset + 2048) > (128 * 1024))
 						{
-							src.Write(buf, 0, offset);
+							dst.Write(buf, 0, offset);
 							offset = 0;
 						}
 
@@ -458,7 +458,7 @@ namespace Splash
 					// If leftover
 					if (offset > 0)
 					{
-						src.Write(buf, 0, offset);
+						dst.Write(buf, 0, offset);
 						lock (copyStatusLock)
 						{
 							copyDone += (ulong) offset;
@@ -473,10 +473,10 @@ namespace Splash
 				}
 				finally
 				{
-					if (src != null)
-						src.Close();
 					if (dst != null)
 						dst.Close();
+					if (src != null)
+						src.Close();
 				}
 			}
 		}
@@ -1094,8 +1094,7 @@ namespace Splash
 					FileInfo file = dirFiles[i];
 					if (file.Extension == ".mdb")
 					{
-						FileInfo tempFile = null;
-						tempFile = new FileInfo(Path.Combine(Program.TempPath, file.Name));
+						FileInfo tempFile = new FileInfo(Path.Combine(Program.TempPath, file.Name));
 
 						bool move = true;
 						if (tempFile.Exists)
