@@ -69,11 +69,11 @@ namespace FENRATRA.Options {
 			ShowProviderError(instruction, caption, cex);
 		}
 		Int32 IBCHelper.GetBestStartIndex(IntPtr owner, String stock, Int32 numPrices, IntPtr prices, Utils.Settings userSettings) {
-			var strct = new IntPtr(Marshal.ReadInt32(prices));
+			var block = new IntPtr(Marshal.ReadInt32(prices));
 			// The price block holds a data pointer at offset 12 and a record count at offset 16;
 			// 32-bit pointers are read, so this only holds in a 32-bit process.
-			var data = new IntPtr(Marshal.ReadInt32(new IntPtr(strct.ToInt32() + 12)));
-			var count = Marshal.ReadInt32(new IntPtr(strct.ToInt32() + 16));
+			var data = new IntPtr(Marshal.ReadInt32(new IntPtr(block.ToInt32() + 12)));
+			var count = Marshal.ReadInt32(new IntPtr(block.ToInt32() + 16));
             
 			// Fewer than 30 records are treated as too little history, and start index 0 is
 			// returned.
@@ -133,9 +133,9 @@ namespace FENRATRA.Options {
                     UX.Prompt.Show("No eligible accounts found", "Real time options", UX.PromptStandardButtons.Help, UX.PromptStandardIcon.Advisory, owner, UX.PromptDefaultStandardButton.Default, "You have not gone far enough in the registration process for ThinkOrSwim. Please visit ThinkOrSwim.com, login to your account and complete at least step 2.");
                     return;
                 }
-                var strct = new IntPtr(Marshal.ReadInt32(prices));
-                var data = new IntPtr(Marshal.ReadInt32(new IntPtr(strct.ToInt32() + 12)));
-                var count = Marshal.ReadInt32(new IntPtr(strct.ToInt32() + 16));
+                var block = new IntPtr(Marshal.ReadInt32(prices));
+                var data = new IntPtr(Marshal.ReadInt32(new IntPtr(block.ToInt32() + 12)));
+                var count = Marshal.ReadInt32(new IntPtr(block.ToInt32() + 16));
 
                 // This repeats the 30-record minimum from GetBestStartIndex, but here the user is
                 // told instead of getting a default.
@@ -151,8 +151,8 @@ namespace FENRATRA.Options {
                     priceList[i].Volume /= 10000;
                 }
                 
-                frmPriceDistributionVsOptionPrices fmPriceVsPriceDis = new frmPriceDistributionVsOptionPrices(stock, priceList, tosProvider);
-                fmPriceVsPriceDis.ShowDialog();
+                frmPriceDistributionVsOptionPrices priceDistributionForm = new frmPriceDistributionVsOptionPrices(stock, priceList, tosProvider);
+                priceDistributionForm.ShowDialog();
             }
             catch (Exception ex)
             {

@@ -25,18 +25,18 @@ namespace FENRATRA.Options
             index = 1; //this is the most common index since calls are (index+x) and puts are (index -x). you can positively or negatively adjust the index by adding or subtracting from this default value
 
             //are there no options?
-            IEnumerator<StockOption> enumr = self.GetEnumerator();
-            if (!enumr.MoveNext()) return null; //IF you return nothing from this method be sure to check for nulls so the program doesnt "poop out"
+            IEnumerator<StockOption> enumerator = self.GetEnumerator();
+            if (!enumerator.MoveNext()) return null; //IF you return nothing from this method be sure to check for nulls so the program doesnt "poop out"
 
             //Grab first one
-            StockOption prev = enumr.Current;
+            StockOption prev = enumerator.Current;
 
             //start looping
-            while (enumr.MoveNext())
+            while (enumerator.MoveNext())
             {
                 // When this line runs, index equals the zero-based position of op, because it
                 // starts at 1 for the second element and gains one per lower strike passed.
-                StockOption op = enumr.Current;
+                StockOption op = enumerator.Current;
 
                 //Equality ends it (hopefully doesnt happen very often, but if it does save us the trouble of all the floating point rounding math)
                 if (last == op.Strike) return op;

@@ -381,11 +381,11 @@ namespace FENRATRA.Options
 				if ((_priceRangeHigh-_strikeStart)/_strikeIncrement > pictureBoxGraph.Width/25)
 				{
 					double inc = _strikeIncrement;
-					int num = (int)((_priceRangeHigh-_strikeStart) / _strikeIncrement);
-					for (int i=1; i < 25 && num > pictureBoxGraph.Width/25; i ++)
+					int lineCount = (int)((_priceRangeHigh-_strikeStart) / _strikeIncrement);
+					for (int i=1; i < 25 && lineCount > pictureBoxGraph.Width/25; i ++)
 					{
 						inc = _strikeIncrement * i;
-						num = (int)((_priceRangeHigh-_strikeStart) / inc);
+						lineCount = (int)((_priceRangeHigh-_strikeStart) / inc);
 					}
 					_strikeIncrement = inc;
 				}
@@ -456,7 +456,7 @@ namespace FENRATRA.Options
 
 			double intervals = this._priceRangeHigh - this._priceRangeLow;
 			// This gives ten samples per pixel of width across the price range.
-			double iterAmount = intervals / (double)((double)this.pictureBoxGraph.Width * 10);
+			double iterAmount = intervals / ((double)this.pictureBoxGraph.Width * 10);
 			Font f = new Font( FontFamily.GenericSerif, 8.0f );
 			// The low label is drawn only for a positive range low.
 			if (this._priceRangeLow > 0.0)
@@ -480,19 +480,19 @@ namespace FENRATRA.Options
 			e.Graphics.DrawString( "0,0", f, Brushes.White,
 				(float)(((0.0d-this._priceRangeLow)/intervals)*(double)this.pictureBoxGraph.Width),
 				(float)(this.pictureBoxGraph.Height*0.8) );
-			double LCount = f.GetHeight(e.Graphics);
+			double lineHeight = f.GetHeight(e.Graphics);
 			// The residual mean is shifted by the trend's end price to read as a price.
 			e.Graphics.DrawString( "Price Mean: " + (this._bestMean+this._bestLastMid).ToString(), f, Brushes.White, 0, 0 );
-			e.Graphics.DrawString( "Price Deviation: " + this._bestDeviation.ToString(), f, Brushes.White, 0, (float)(LCount * 1.25) );
-			e.Graphics.DrawString( "Price Correlation: " + this._bestCorrelation.ToString(), f, Brushes.White, 0, (float)(LCount * 2.50) );
-			e.Graphics.DrawString( "Start Date: " + this._bestStartDate.ToString("MM/dd/yyyy"), f, Brushes.White, 0, (float)(LCount * 3.75) );
-			e.Graphics.DrawString( "Last Price: " + this._priceLast.ToString(), f, Brushes.White, 0, (float)(LCount * 5.00) );
+			e.Graphics.DrawString( "Price Deviation: " + this._bestDeviation.ToString(), f, Brushes.White, 0, (float)(lineHeight * 1.25) );
+			e.Graphics.DrawString( "Price Correlation: " + this._bestCorrelation.ToString(), f, Brushes.White, 0, (float)(lineHeight * 2.50) );
+			e.Graphics.DrawString( "Start Date: " + this._bestStartDate.ToString("MM/dd/yyyy"), f, Brushes.White, 0, (float)(lineHeight * 3.75) );
+			e.Graphics.DrawString( "Last Price: " + this._priceLast.ToString(), f, Brushes.White, 0, (float)(lineHeight * 5.00) );
 			e.Graphics.DrawString( "Call Mean: " + this._callMean.ToString(), f, Brushes.Green, 200, 0 );
-			e.Graphics.DrawString( "Call Deviation: " + this._callDeviation.ToString(), f, Brushes.Green, 200, (float)(LCount * 1.25) );
-			e.Graphics.DrawString( "Call Correlation: " + this._callCorrelation.ToString(), f, Brushes.Green, 200, (float)(LCount * 2.50) );
+			e.Graphics.DrawString( "Call Deviation: " + this._callDeviation.ToString(), f, Brushes.Green, 200, (float)(lineHeight * 1.25) );
+			e.Graphics.DrawString( "Call Correlation: " + this._callCorrelation.ToString(), f, Brushes.Green, 200, (float)(lineHeight * 2.50) );
 			e.Graphics.DrawString( "Put Mean: " + this._putMean.ToString(), f, Brushes.Red, 400, 0 );
-			e.Graphics.DrawString( "Put Deviation: " + this._putDeviation.ToString(), f, Brushes.Red, 400, (float)(LCount * 1.25) );
-			e.Graphics.DrawString( "Put Correlation: " + this._putCorrelation.ToString(), f, Brushes.Red, 400, (float)(LCount * 2.50) );
+			e.Graphics.DrawString( "Put Deviation: " + this._putDeviation.ToString(), f, Brushes.Red, 400, (float)(lineHeight * 1.25) );
+			e.Graphics.DrawString( "Put Correlation: " + this._putCorrelation.ToString(), f, Brushes.Red, 400, (float)(lineHeight * 2.50) );
 			for (double i=this._priceRangeLow;
 				i<=this._priceRangeHigh;
 				i+=iterAmount)

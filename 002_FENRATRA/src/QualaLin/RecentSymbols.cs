@@ -24,16 +24,16 @@ namespace FENRATRA.QualaLin {
         public String[] GetSymbolHistory(Int32 length) {
             EnsureActive();
             var symbols = new List<String>(length > 0 ? length : 20);
-            var rtn = userAdapter.Query("SELECT symbol FROM symbolhistory ORDER BY historyDate DESC");
+            var reader = userAdapter.Query("SELECT symbol FROM symbolhistory ORDER BY historyDate DESC");
             // Count is compared with <= length, so up to length + 1 symbols can be returned; a
             // zero or negative length still allows one symbol.
-            while(rtn.Read() && symbols.Count <= length) {
-				String symbol = (String)rtn["symbol"];
+            while(reader.Read() && symbols.Count <= length) {
+				String symbol = (String)reader["symbol"];
 				if(!symbols.Contains(symbol)) {
 					symbols.Add(symbol);
 				}
             }
-            userAdapter.Free(rtn);
+            userAdapter.Free(reader);
             return symbols.ToArray();
         }
 

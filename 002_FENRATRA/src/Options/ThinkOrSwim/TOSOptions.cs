@@ -230,11 +230,11 @@ namespace FENRATRA.Options.ThinkOrSwim {
         }
 
         public StockOptionQuotes GetQuotes(StockOptionChain chain, bool updates, StockOptionType type) {
-            StockOptionQuotes sopList = new StockOptionQuotes();
+            StockOptionQuotes quotes = new StockOptionQuotes();
             // Both sides are always present, even if empty, so callers can index Call and Put
             // directly.
-            sopList.Add(StockOptionType.Call, new SortedList<float, StockOptionQuote>());
-            sopList.Add(StockOptionType.Put, new SortedList<float, StockOptionQuote>());
+            quotes.Add(StockOptionType.Call, new SortedList<float, StockOptionQuote>());
+            quotes.Add(StockOptionType.Put, new SortedList<float, StockOptionQuote>());
 
             // Maps each returned quote symbol back to its option. Dictionary.Add throws
             // ArgumentException if a symbol repeats across calls and puts.
@@ -286,9 +286,9 @@ namespace FENRATRA.Options.ThinkOrSwim {
                         // SortedList keeps strikes ascending and throws on a duplicate strike
                         // within one side. Options of any other type are dropped.
                         if(option.Type == StockOptionType.Call)
-                            sopList[StockOptionType.Call].Add(option.Strike, newQuote);
+                            quotes[StockOptionType.Call].Add(option.Strike, newQuote);
                         else if(option.Type == StockOptionType.Put)
-                            sopList[StockOptionType.Put].Add(option.Strike, newQuote);
+                            quotes[StockOptionType.Put].Add(option.Strike, newQuote);
                     }
                 } catch(WebException ex) {
                     throw new CommunicationException("Provider communication error.", ex);
@@ -296,7 +296,7 @@ namespace FENRATRA.Options.ThinkOrSwim {
                     throw new CommunicationException("Provider communication error.", ex);
                 }
 
-                return sopList;
+                return quotes;
             }
         }
 

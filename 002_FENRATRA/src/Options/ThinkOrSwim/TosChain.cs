@@ -142,11 +142,11 @@ namespace FENRATRA.Options.ThinkOrSwim
             {
                 result.Ask = temp;
             }
-            long temp2;
+            long volume;
             // Volume is parsed as an integer count, then widened to float.
-            if (TryGetLong(quote.Volume, out temp2))
+            if (TryGetLong(quote.Volume, out volume))
             {
-                result.Volume = temp2;
+                result.Volume = volume;
             }
             if (TryGetFloat(quote.ImpVolatility, out temp))
             {
