@@ -323,15 +323,15 @@ namespace FENRATRA.Items
                 if (changed)
                 {
                     StringBuilder impl = new StringBuilder();
-                    bool f = true;
+                    bool first = true;
                     foreach (ItemSort crit in this)
                     {
-                        if (!f)
+                        if (!first)
                         {
                             impl.Append(",");
                         }
                         else
-                            f = false;
+                            first = false;
                         impl.Append(crit.Column);
                         // Direction is written through its ToString, so its text goes into the
                         // clause as it stands.

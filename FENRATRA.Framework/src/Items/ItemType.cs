@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System;
-using System.Collections.Generic;
 using FENRATRA.Data;
 using System.Diagnostics;
 using FENRATRA.Utils;

@@ -743,15 +743,15 @@ namespace FENRATRA.Net {
                     inputStream = c.GetResponse().GetResponseStream();
 
                     // WRITE THE STREAM TO A FILE
-                    int tmp = 0;
+                    int offset = 0;
                     fs = downloads[i].Destination.Create();
                     // Checking failed on each read lets a cancel or another thread's final failure
                     // stop this transfer early.
-                    while (!failed && (count = inputStream.Read(buffer, tmp, 2048)) > 0) {
-                        tmp += count;
-                        if (tmp >= (128 * 1024 - 2048)) {
-                            fs.Write(buffer, 0, tmp);
-                            tmp = 0;
+                    while (!failed && (count = inputStream.Read(buffer, offset, 2048)) > 0) {
+                        offset += count;
+                        if (offset >= (128 * 1024 - 2048)) {
+                            fs.Write(buffer, 0, offset);
+                            offset = 0;
                         }
                         lock (valLock) {
                             done += (uint)count;
@@ -761,8 +761,8 @@ namespace FENRATRA.Net {
 
                     // write any unsaved / remaining bytes in the 
                     // buffer to disk
-                    if (tmp > 0) {
-                        fs.Write(buffer, 0, tmp);
+                    if (offset > 0) {
+                        fs.Write(buffer, 0, offset);
                     }
                 }
                 catch (System.IO.IOException) {

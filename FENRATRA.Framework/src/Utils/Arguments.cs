@@ -111,18 +111,18 @@ namespace FENRATRA.Utils
                         // text so far matches a registered short key. For example, with options
                         // "a" and "bc", "-abc" gives "a" and then "bc". Trailing characters that
                         // match nothing are dropped.
-                        string short_Key = args[i].Substring(1);
+                        string shortKeys = args[i].Substring(1);
                         string store = string.Empty;
-                        for (int j = -1; ++j < short_Key.Length;)
+                        for (int j = -1; ++j < shortKeys.Length;)
                         {
-                            store += short_Key[j];
+                            store += shortKeys[j];
                             if (argoptions.ContainsKey(store))
                             {
                                 // Adding a key twice in one Load throws ArgumentException.
                                 values.Add(store, new List<string>());
                                 // Only an option that ends the cluster takes the arguments that
                                 // follow. Earlier ones get their Default, if it is non-empty.
-                                if (j == short_Key.Length - 1)
+                                if (j == shortKeys.Length - 1)
                                 {
                                     for (int k = i; ++k < args.Length;)
                                     {

@@ -90,12 +90,12 @@ namespace FENRATRA.UX.Controls {
 						Tag = column1.Tag,
 						Width = column1.Width
 					};
-					int newColumn1 = column1.Index;
+					int columnIndex = column1.Index;
 
 					this.SuspendLayout();
 
-					this.Columns.RemoveAt(newColumn1);
-					this.Columns.Insert(newColumn1, column2);
+					this.Columns.RemoveAt(columnIndex);
+					this.Columns.Insert(columnIndex, column2);
 
 					this.ResumeLayout(false);
 					this.PerformLayout();
