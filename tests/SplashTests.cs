@@ -124,6 +124,32 @@ namespace FENRATRA.Tests
             }
         }
 
+        [Fact]
+        public void ACopyFromTheCDIsByteEqualAndCountsEachByteOnce()
+        {
+            string cd = Helpers.TempDir(), data = Helpers.TempDir();
+            InProcess(ProgramFolder(), data);
+            Directory.CreateDirectory(Path.Combine(cd, "Data"));
+            var toCopy = new List<FENRATRA.Net.Download>();
+            var random = new Random(7);
+            foreach (var file in new[] { Tuple.Create("maindb.zlib", 70000), Tuple.Create("stidb.zlib", 50000), Tuple.Create("stiudb.zlib", 3000) })
+            {
+                byte[] bytes = new byte[file.Item2];
+                random.NextBytes(bytes);
+                File.WriteAllBytes(Path.Combine(cd, "Data", file.Item1), bytes);
+                toCopy.Add(new Splash.Database(file.Item1, file.Item1));
+            }
+            Set("copyTotal", 0UL);
+            Set("copyDone", 0UL);
+            Type copierInfo = program.GetNestedType("CopierInfo`1", BindingFlags.NonPublic).MakeGenericType(typeof(FENRATRA.Net.Download));
+            Call("CopyLicensedRequirements", Activator.CreateInstance(copierInfo, toCopy, cd));
+            foreach (var download in toCopy)
+                Assert.Equal(File.ReadAllBytes(Path.Combine(cd, "Data", download.Destination.Name)), File.ReadAllBytes(download.Destination.FullName));
+            Func<string, object> field = name => program.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Assert.Equal(123000UL, field("copyTotal"));
+            Assert.Equal(field("copyTotal"), field("copyDone"));
+        }
+
         static int Run(string prog, params string[] args)
         {
             using (Process p = Start(prog, args))

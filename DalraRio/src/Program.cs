@@ -459,10 +459,6 @@ namespace Splash
 					if (offset > 0)
 					{
 						dst.Write(buf, 0, offset);
-						lock (copyStatusLock)
-						{
-							copyDone += (ulong) offset;
-						}
 					}
 				}
 				catch (IOException)
@@ -696,10 +692,6 @@ namespace Splash
 					if (offset > 0)
 					{
 						dst.Write(buf, 0, offset);
-						lock (copyStatusLock)
-						{
-							copyDone += (ulong) offset;
-						}
 					}
 				}
 				catch (IOException)
